@@ -1,0 +1,12 @@
+using System.Windows.Forms;
+
+namespace ComplianceApplication
+{
+    public partial class testForm : Form
+    {
+        public testForm()
+        {
+            InitializeComponent();
+        }
+    }
+}
