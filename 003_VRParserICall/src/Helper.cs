@@ -1753,7 +1753,7 @@ namespace VRParserICall
                             string sFullName = "";
                             using (var cnn = new SqlConnection())
                             {
-                                cnn.ConnectionString = myData.mondagoConnString;
+                                cnn.ConnectionString = myData.galnotecConnString;
                                 using (var cmd1 = new SqlCommand(sql1, cnn))
                                 {
                                     cmd1.Parameters.AddWithValue("@ShortName", sExtNo);
@@ -1790,7 +1790,7 @@ namespace VRParserICall
 
             using (var cnn = new SqlConnection())
             {
-                cnn.ConnectionString = myData.mondagoConnString;
+                cnn.ConnectionString = myData.galnotecConnString;
                 using (var cmd = new SqlCommand(query, cnn))
                 {
                     cnn.Open();
