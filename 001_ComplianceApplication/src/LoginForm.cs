@@ -6,7 +6,6 @@ using System.Data;
 using System.Linq;
 using System.Windows.Forms;
 using ComplianceApplication;
-using ComplianceApplication.Common;
 using Telerik.WinControls.UI;
 
 namespace ComplianceApplication
@@ -254,6 +253,11 @@ namespace ComplianceApplication
                 return false;
             }
 
+        }
+
+        private void btnCancel_Click(object sender, EventArgs e)
+        {
+            this.Close();
         }
 
         private void LoginForm_KeyPress(object sender, KeyPressEventArgs e)
