@@ -16,6 +16,7 @@ using XCoolForm;
 using MediaSlider;
 using Andy.UI;
 using MyCustomControl;
+using VRParserICall;
 
 namespace MC
 {
@@ -572,7 +573,10 @@ namespace MC
                                         WavFileUtils.TrimWavFile(fullFileName, saveFileDialog1.FileName, marker);
                                     break;
                                 case 2:
-                                    WavFileUtils.TrimWavFile(temp1, temp2, marker);
+                                    if (fullFileName.EndsWith("mp3"))
+                                        WavFileUtils.TrimWavFile(temp1, temp2, marker);
+                                    else
+                                        WavFileUtils.TrimWavFile(fullFileName, temp2, marker);
                                     // Without waiting, "Trim File Saved" appears before the MP3 is
                                     // finished.
                                     WavToMP3(temp2, saveFileDialog1.FileName, false); //For saving as Mp3 file
