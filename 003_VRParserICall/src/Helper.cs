@@ -64,7 +64,7 @@ namespace VRParserICall
             Timer6.Enabled = true;
 
             tmClearFiles.Interval = 600000; // every 10 mins
-            tmClearFiles.Elapsed += Timer1Timer;
+            tmClearFiles.Elapsed += tmClearFilesTimer;
             tmClearFiles.Enabled = true;
 
             bool isGDPR = false;
@@ -667,7 +667,7 @@ namespace VRParserICall
 
             if (!bParseOlny)
             {
-                CheckTrunkMap(Calldate, Calltime, Callercli, Destinationcli, sArray[8] != "OUT", DeviceID, Trunk, duration1);
+                CheckTrunkMap(Calldate, Calltime, Callercli, Destinationcli, sArray[7] != "OUT", DeviceID, Trunk, duration1);
 
                 if (sArray[7] != "OUT")
                 {
@@ -1463,7 +1463,7 @@ namespace VRParserICall
                 {
                     Callercli = Callercli.Substring(AccessCode.Length, Callercli.Length - AccessCode.Length);
                     //set the DDI if it is an outgoing external call
-                    if (sArray[8] == "OUT")
+                    if (sArray[2] == "OUT")
                         DDI = Callercli;
                 }
             }
@@ -1863,11 +1863,10 @@ namespace VRParserICall
                         {
                             string sRecordId = reader["record_Id"].ToString();
                             string sCli = reader["callercli"].ToString();
-                            string callDate = reader["callDate"].ToString();
                             string callrecordid = reader["callrecordid"].ToString();
                             string vrfilename = reader["vrfilename"].ToString();
 
-                            DateTime Fdate = DateTime.ParseExact(callDate, "yyyy-MM-dd", CultureInfo.InvariantCulture);
+                            DateTime Fdate = Convert.ToDateTime(reader["callDate"]).Date;
 
                             string strFile = VrDirectory + vrfilename + @"\" + callrecordid;
                             FileInfo lstFile = new FileInfo(strFile);
