@@ -8,6 +8,17 @@ namespace MC.Properties {
         
         private static Settings defaultInstance = ((Settings)(global::System.Configuration.ApplicationSettingsBase.Synchronized(new Settings())));
         
+        /// <summary>
+        /// Mono's settings provider writes a setting still at its default as an empty value, which
+        /// reads back as Color.Empty or 0; giving each setting its own value first writes them all.
+        /// </summary>
+        public override void Save() {
+            foreach (global::System.Configuration.SettingsProperty property in this.Properties) {
+                this[property.Name] = this[property.Name];
+            }
+            base.Save();
+        }
+        
         public static Settings Default {
             get {
                 return defaultInstance;
