@@ -263,6 +263,7 @@ namespace ComplianceApplication
                         strPassword = "Pwd=" + parts[1].ToString() + ";";
                     }
                 }
+                oSR.Close();
 
                 if (bUseWindowsAuth)
                 {
@@ -331,6 +332,7 @@ namespace ComplianceApplication
                         recordingStoragePath = parts[1].ToString();
                     }
                 }
+                oSR.Close();
 
             }
             catch (Exception ex)
