@@ -207,7 +207,7 @@ namespace MC
             {
                 using (ZipFile zip = ZipFile.Read(filepath))
                 {
-                    foreach (ZipEntry e in zip)
+                    foreach (ZipEntry e in zip.ToList())
                     {
                         //This unzips all the files present inside the zipped file irrespective of the file name for which it is called.
 
