@@ -1,7 +1,9 @@
 // Stand-in for the XCoolForm library's theme loader (XCoolForm.XmlThemeLoader): reads the title
 // bar colours from a theme file's <TitleBar BackColor=".." ForeColor=".." BorderColor=".."/>
 // element and applies them to ThemeForm, whether the form is set before or after the file is read.
+// Without the file the form keeps its default look.
 using System.Drawing;
+using System.IO;
 using System.Xml.Linq;
 
 namespace XCoolForm
@@ -23,6 +25,8 @@ namespace XCoolForm
 
         public void ApplyTheme(string path)
         {
+            if (!File.Exists(path))
+                return;
             titleBar = XDocument.Load(path).Root.Element("TitleBar");
             Apply();
         }
