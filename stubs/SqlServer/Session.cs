@@ -184,6 +184,9 @@ namespace SqlServerStandIn
                                 result.Names[i] = r.GetName(i);
                                 try { result.Types[i] = r.GetDataTypeName(i); } catch (InvalidOperationException) { }
                             }
+                            List<string> hints = TSql.SelectTypes(t);
+                            for (int i = 0; hints != null && hints.Count == r.FieldCount && i < r.FieldCount; i++)
+                                if (hints[i] != null && TokenWriter.IsStorageClass(result.Types[i])) result.Types[i] = hints[i];
                             while (r.Read())
                             {
                                 var row = new object[r.FieldCount];

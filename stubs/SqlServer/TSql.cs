@@ -221,6 +221,10 @@ namespace SqlServerStandIn
                 {
                     t.Insert(n, new Tok(K.Word, "INTO "));
                 }
+                else if (tok.Is("delete") && n > 0 && t[n].IsName && !t[n].Is("from"))
+                {
+                    t.Insert(n, new Tok(K.Word, "FROM "));
+                }
                 else if (tok.Is("isnull") && n > 0 && t[n].Is("("))
                 {
                     t[i] = new Tok(K.Word, "ifnull");
@@ -266,7 +270,7 @@ namespace SqlServerStandIn
                     if (comma >= t.Count) continue;
                     string type = Text(t.GetRange(n + 1, comma - n - 1)).Trim();
                     t.RemoveRange(i, comma - i);
-                    t.Insert(i, new Tok(K.Word, "tsql_convert('" + type + "'"));
+                    t.InsertRange(i, new[] { new Tok(K.Word, "tsql_convert"), new Tok(K.Punct, "("), new Tok(K.Str, "'" + type + "'") });
                 }
                 else if (tok.Is("cast") && n > 0 && t[n].Is("("))
                 {
@@ -283,9 +287,40 @@ namespace SqlServerStandIn
                     string type = Text(t.GetRange(asAt + 1, c - asAt - 1)).Trim();
                     t.RemoveRange(asAt, c - asAt);
                     t.RemoveRange(i, n - i + 1);
-                    t.Insert(i, new Tok(K.Word, "tsql_convert('" + type + "', "));
+                    t.InsertRange(i, new[] { new Tok(K.Word, "tsql_convert"), new Tok(K.Punct, "("), new Tok(K.Str, "'" + type + "'"), new Tok(K.Punct, ",") });
                 }
             }
+        }
+
+        /// <summary>
+        /// The T-SQL type of each item of a statement's outer select list that is a CAST, CONVERT or
+        /// COUNT (null for other items), or null when the list holds a star. SQLite knows no
+        /// declared type for such expressions.
+        /// </summary>
+        public static List<string> SelectTypes(List<Tok> t)
+        {
+            int i = Next(t, -1);
+            if (i < 0 || !t[i].Is("select")) return null;
+            var types = new List<string> { null };
+            int depth = 0;
+            bool seen = false;
+            for (i++; i < t.Count; i++)
+            {
+                if (t[i].Is("(")) depth++;
+                else if (t[i].Is(")")) depth--;
+                else if (depth != 0 || t[i].Kind == K.Ws || t[i].Kind == K.Comment) continue;
+                else if (t[i].Is("from")) break;
+                else if (t[i].Is("*")) return null;
+                else if (t[i].Is(",")) { types.Add(null); seen = false; }
+                else if (!seen && t[i].Kind == K.Word && (t[i].Is("tsql_convert") || t[i].Is("count") || t[i].Is("count_big")))
+                {
+                    int a = Next(t, Next(t, i));
+                    types[types.Count - 1] = t[i].Is("count") ? "int" : t[i].Is("count_big") ? "bigint" : a > 0 && t[a].Kind == K.Str ? t[a].Text.Trim('\'') : null;
+                    seen = true;
+                }
+                else if (t[i].Kind == K.Word && !t[i].Is("case") && !t[i].Is("when") && !t[i].Is("then") && !t[i].Is("else") && !t[i].Is("distinct")) seen = true;
+            }
+            return types;
         }
 
         /// <summary>SELECT [DISTINCT] TOP n ... becomes SELECT [DISTINCT] ... LIMIT n at the end of that select.</summary>

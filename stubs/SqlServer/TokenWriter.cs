@@ -83,14 +83,18 @@ namespace SqlServerStandIn
 
         enum T { Int, BigInt, SmallInt, TinyInt, Bit, Real, Float, DateTime, Date, Time, DateTime2, NVarChar, NVarCharMax, VarBinary, Guid }
 
+        /// <summary>SQLite reports a storage class in capitals where a result column has no declared type.</summary>
+        public static bool IsStorageClass(string declared)
+        {
+            return string.IsNullOrEmpty(declared) || declared == "INTEGER" || declared == "REAL" || declared == "TEXT" || declared == "BLOB";
+        }
+
         static T? FromDeclared(string declared)
         {
-            if (string.IsNullOrEmpty(declared)) return null;
+            if (IsStorageClass(declared)) return null;
             string d = declared;
             int paren = d.IndexOf('(');
             if (paren >= 0) d = d.Substring(0, paren);
-            // SQLite reports a storage class in capitals where the column has no declared type.
-            if (d == "INTEGER" || d == "REAL" || d == "TEXT" || d == "BLOB") return null;
             switch (d.Trim().ToLowerInvariant())
             {
                 case "int": case "integer": return T.Int;
