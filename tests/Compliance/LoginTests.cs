@@ -1,0 +1,153 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using ComplianceApplication;
+using Telerik.WinControls.UI;
+using Xunit;
+
+namespace Tests.Compliance
+{
+    public class LoginTests
+    {
+        private static readonly string PC = Environment.MachineName;
+
+        public LoginTests()
+        {
+            Ui.Start();
+            Ui.Db("delete from tbl_login");
+            Ui.Db("delete from tbl_connections");
+            Ui.Db("delete from tbl_system");
+            Ui.Db("insert into tbl_login(name, pass, usertype) values (@p0, @p1, @p2)", "admin", "secret", 1);
+            Ui.Db("insert into tbl_login(name, pass, usertype) values (@p0, @p1, @p2)", "clerk", "secret", 2);
+        }
+
+        private static string SignIn(LoginForm login, string user, string pass, int expectedBoxes = 1)
+        {
+            Ui.Field<RadTextBox>(login, "txtUserName").Text = user;
+            Ui.Field<RadTextBox>(login, "txtPassword").Text = pass;
+            int boxes;
+            string log = Ui.Logged(() => Ui.Call(login, "btnLogin_Click", login, EventArgs.Empty), out boxes);
+            Assert.Equal(expectedBoxes, boxes);
+            Assert.True(Ui.Field<RadButton>(login, "btnLogin").Enabled || expectedBoxes == 0);
+            return log;
+        }
+
+        private static void AddConnection(string pc, int minutesAgo, int productType = 1)
+        {
+            Ui.Db("insert into tbl_connections(pc_name, lastupdate, product_type) values (@p0, @p1, @p2)", pc, DateTime.Now.AddMinutes(-minutesAgo), productType);
+        }
+
+        [Fact]
+        public void Start_ShowsLoginWindowThemedByThemeId()
+        {
+            Ui.OnOwnThread(() =>
+            {
+                using (var login = new LoginForm())
+                {
+                    login.Show();
+                    Application.DoEvents();
+                    Assert.True(login.Visible);
+                    Assert.Equal('*', Ui.Field<RadTextBox>(login, "txtPassword").PasswordChar);
+                    // tests/App.config sets ThemeID 23.
+                    Assert.Equal("Breeze", Ui.Field<RadTextBox>(login, "txtUserName").ThemeName);
+                    Assert.Equal("Breeze", Ui.Field<RadTextBox>(login, "txtPassword").ThemeName);
+                    Assert.Equal("Breeze", Ui.Field<RadButton>(login, "btnLogin").ThemeName);
+                    Assert.Equal("Breeze", Ui.Field<RadButton>(login, "btnCancel").ThemeName);
+                }
+            });
+        }
+
+        [Theory]
+        [InlineData("", "secret", "Please enter the Username and Password!")]
+        [InlineData("admin", "", "Please enter the Username and Password!")]
+        [InlineData("nobody", "secret", "Invalid User!")]
+        [InlineData("clerk", "secret", "User not authorized to login.")]
+        [InlineData("admin", "wrong", "Username and Password do not match.")]
+        public void SignIn_RefusesWithMessageAndLog(string user, string pass, string expected)
+        {
+            Ui.OnOwnThread(() =>
+            {
+                using (var login = new LoginForm())
+                {
+                    string log = SignIn(login, user, pass);
+                    Assert.Contains("User : " + user + Environment.NewLine + "Message : Login Failed! " + expected, log);
+                    Assert.Contains("Location :Login|SignIn", log);
+                }
+            });
+            Assert.Equal(0, Ui.Count("1 = 1"));
+        }
+
+        [Fact]
+        public void SignIn_WithActiveConnectionOnThisPc_IsRefused()
+        {
+            AddConnection(PC, 5);
+            Ui.OnOwnThread(() =>
+            {
+                using (var login = new LoginForm())
+                    Assert.Contains("Message : Login Failed! Active connection/unexpired sessions exist.", SignIn(login, "admin", "secret"));
+            });
+            Assert.Equal(1, Ui.Count("pc_name = @p0", PC));
+        }
+
+        // The licence check stays in force: no value written here passes it.
+        [Theory]
+        [InlineData(null)]
+        [InlineData("abc")]
+        public void SignIn_WithoutValidLicence_IsRefusedAfterClearingExpiredRows(string licence)
+        {
+            if (licence != null)
+                Ui.Db("insert into tbl_system(field, value) values (@p0, @p1)", "ComplianceLicCount", licence);
+            AddConnection(PC, 30);
+            AddConnection("OTHER-PC", 5);
+            Ui.OnOwnThread(() =>
+            {
+                using (var login = new LoginForm())
+                    Assert.Contains("Message : Login Failed! Configuration Settings for the Application missing/incorrect.", SignIn(login, "admin", "secret"));
+            });
+            Assert.Equal(0, Ui.Count("pc_name = @p0", PC));
+            Assert.Equal(1, Ui.Count("pc_name = @p0", "OTHER-PC"));
+        }
+
+        // When clearing this PC's expired rows leaves none of this product type, the code lets the
+        // login through without reaching the licence check: it opens the main page.
+        [Fact]
+        public void SignIn_WhenClearingExpiredRowsLeavesNone_OpensMainPage()
+        {
+            AddConnection(PC, 30);
+            AddConnection(PC, 5, 2);
+            Ui.OnOwnThread(() =>
+            {
+                var login = new LoginForm();
+                login.Show();
+                SignIn(login, "admin", "secret", 0);
+                Assert.False(login.Visible);
+                Assert.Single(Application.OpenForms.Cast<Form>().OfType<ComplianceMainPage>());
+                Assert.Equal(1, Ui.Count("pc_name = @p0 and product_type = 1 and lastupdate > @p1", PC, DateTime.Now.AddMinutes(-1)));
+                Application.OpenForms.Cast<Form>().OfType<ComplianceMainPage>().First().Close();
+            });
+            Assert.Equal(0, Ui.Count("product_type = 1"));
+            Assert.Equal(1, Ui.Count("product_type = 2"));
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void EscOrCancel_ClosesLoginAndEndsProgram(bool esc)
+        {
+            Ui.OnOwnThread(() =>
+            {
+                var login = new LoginForm();
+                var userBox = Ui.Field<RadTextBox>(login, "txtUserName");
+                Assert.True(Ui.RunUntilClosed(login, () =>
+                {
+                    if (esc)
+                        // Esc typed in the user name box, as the window's message loop hands it on.
+                        Ui.Call(userBox, "ProcessKeyMessage", Message.Create(userBox.Handle, 0x0102, (IntPtr)27, IntPtr.Zero));
+                    else
+                        Ui.Field<RadButton>(login, "btnCancel").PerformClick();
+                }));
+                Assert.True(login.IsDisposed);
+            });
+        }
+    }
+}

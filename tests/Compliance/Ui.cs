@@ -1,0 +1,131 @@
+using System;
+using System.Data.SqlClient;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using ComplianceApplication;
+using Xunit;
+
+namespace Tests.Compliance
+{
+    // What the compliance tests share: the database, the log, message boxes and private members.
+    static class Ui
+    {
+        // Belreren.ini is read from AppPath ("."): the program's folder, as when it is started there.
+        public static void Start()
+        {
+            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            SqlServerStandIn.EnsureStarted();
+            // The program reads its connection string from Belreren.ini once, when it starts.
+            Utility.getConnStr();
+        }
+
+        public static void Db(string sql, params object[] values)
+        {
+            using (var conn = new SqlConnection(SqlServerStandIn.ConnectionString()))
+            using (var cmd = new SqlCommand(sql, conn))
+            {
+                for (int i = 0; i < values.Length; i++)
+                    cmd.Parameters.AddWithValue("@p" + i, values[i] ?? DBNull.Value);
+                conn.Open();
+                cmd.ExecuteNonQuery();
+            }
+        }
+
+        public static int Count(string where, params object[] values)
+        {
+            using (var conn = new SqlConnection(SqlServerStandIn.ConnectionString()))
+            using (var cmd = new SqlCommand("select count(*) from tbl_connections where " + where, conn))
+            {
+                for (int i = 0; i < values.Length; i++)
+                    cmd.Parameters.AddWithValue("@p" + i, values[i]);
+                conn.Open();
+                return Convert.ToInt32(cmd.ExecuteScalar());
+            }
+        }
+
+        // Runs the action on a thread of its own, as the program's UI thread: Application.Exit
+        // ends only that thread's loops.
+        public static void OnOwnThread(Action action)
+        {
+            Exception error = null;
+            var thread = new Thread(() => { try { action(); } catch (Exception ex) { error = ex; } });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            Assert.True(thread.Join(TimeSpan.FromSeconds(60)), "UI thread hung");
+            if (error != null)
+                throw new TargetInvocationException(error);
+        }
+
+        // Runs the action, closing each message box it opens; returns how many it closed and
+        // what the action appended to the log file Logs/<dd-MM-yyyy>.txt.
+        public static string Logged(Action action, out int boxes)
+        {
+            MakeQueue();
+            string logFile = Path.Combine(Application.StartupPath, "Logs", DateTime.Now.ToString("dd-MM-yyyy") + ".txt");
+            long before = File.Exists(logFile) ? new FileInfo(logFile).Length : 0;
+            int closed = 0;
+            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                {
+                    f.Close();
+                    closed++;
+                }
+            };
+            timer.Start();
+            try { action(); }
+            finally { timer.Stop(); }
+            boxes = closed;
+            if (!File.Exists(logFile))
+                return string.Empty;
+            return File.ReadAllText(logFile).Substring((int)before);
+        }
+
+        // Mono's WinForms starts a timer only on a thread that has a message queue, which the
+        // thread's first window handle makes.
+        private static void MakeQueue()
+        {
+            using (var control = new Control())
+                control.Handle.ToString();
+        }
+
+        public static T Field<T>(object target, string name)
+        {
+            return (T)target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+        }
+
+        public static void Call(object target, string method, params object[] args)
+        {
+            target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).Invoke(target, args);
+        }
+
+        // The program's main loop: runs until the main form closes; returns false when it had to be
+        // stopped after some seconds.
+        public static bool RunUntilClosed(Form mainForm, Action whileRunning)
+        {
+            MakeQueue();
+            bool ended = true;
+            Exception error = null;
+            var start = new System.Windows.Forms.Timer { Interval = 300 };
+            start.Tick += (s, e) =>
+            {
+                start.Stop();
+                try { whileRunning(); }
+                catch (Exception ex) { error = ex; Application.ExitThread(); }
+            };
+            var guard = new System.Windows.Forms.Timer { Interval = 10000 };
+            guard.Tick += (s, e) => { guard.Stop(); ended = false; mainForm.Close(); };
+            start.Start();
+            guard.Start();
+            Application.Run(mainForm);
+            guard.Stop();
+            if (error != null)
+                throw new TargetInvocationException(error);
+            return ended;
+        }
+    }
+}
