@@ -245,14 +245,15 @@ namespace Tests.Player
             int pps = Wave.PixelsPerSecond;
             Func<double[]> markers = () => Wave.Markers().Select(m => Math.Round(m.TotalSeconds, 2)).ToArray();
 
-            Menu("Add Section", 10 * pps);
+            // Section edges fall on whole seconds, as section playback compares whole seconds.
+            Menu("Add Section", 10 * pps + pps / 2);
             Wave.AddSection(2 * pps);
             Assert.Equal(new double[] { 2, 7, 10, 15 }, markers());
             Assert.True(Get<bool>("saved"));
 
             // Dragging the first section's end from 7 s to 9 s.
             Mouse(Wave, "MouseDown", MouseButtons.Left, 7 * pps);
-            Mouse(Wave, "MouseMove", MouseButtons.Left, 9 * pps);
+            Mouse(Wave, "MouseMove", MouseButtons.Left, 9 * pps + pps / 3);
             Mouse(Wave, "MouseUp", MouseButtons.Left, 9 * pps);
             Assert.Equal(new double[] { 2, 9, 10, 15 }, markers());
 
