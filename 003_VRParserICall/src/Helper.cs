@@ -1120,7 +1120,7 @@ namespace VRParserICall
                     FileInfo file = new FileInfo(fileName);
                     if (string.IsNullOrEmpty(CleanupFile) || file.Extension == CleanupFile)
                     {
-                        string fileDelete = CleanupFolder + file.Name;
+                        string fileDelete = fileName;
                         DateTime createdWhen = file.CreationTime;
                         double iTotDays = (DateTime.Now - createdWhen).TotalDays;
                         if (iTotDays > iTimeDifference)
@@ -1333,7 +1333,7 @@ namespace VRParserICall
                 foreach (string fileName in files)
                 {
                     FileInfo file = new FileInfo(fileName);
-                    string strFile = @"C:\Belreren\SQLImports\" + file.Name;
+                    string strFile = fileName;
                     myAppLogs.WriteLog("Processing:" + strFile);
                     DateTime createdWhen = file.CreationTime;
                     double iTotDays = (DateTime.Now - createdWhen).TotalDays;
@@ -1703,7 +1703,7 @@ namespace VRParserICall
                         if (iTotSec > DefaultFileInterval && iTotSec > 2)
                         {
                             UpdateRecordID();
-                            string strVRFile = VrDirectory + @"Calls\" + fName;
+                            string strVRFile = fileShort;
                             vrfilename = strDirDate;
                             NewVRFile = SiteNameCode + ".TSF";
                             string MoveTo = VROutputDir + strDirDate + @"\" + ID + NewVRFile;
