@@ -4,8 +4,11 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Threading;
+using System.Windows.Forms;
 using Ionic.Zip;
 using MC;
+using MyCustomControl;
 using NAudio.Codecs;
 using NAudio.Wave;
 using Xunit;
@@ -37,14 +40,17 @@ namespace Tests.Player
         [DllImport("libc")]
         static extern int chmod(string path, int mode);
 
-        static bool CreateWavFile(Form1 form)
+        [DllImport("__Internal")]
+        static extern void mono_runtime_set_main_args(int argc, string[] argv);
+
+        static object Call(Form1 form, string method, params object[] args)
         {
-            return (bool)typeof(Form1).GetMethod("createWavFile", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+            return typeof(Form1).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, args);
         }
 
-        static string FullFileName(Form1 form)
+        static object Field(Form1 form, string name)
         {
-            return (string)typeof(Form1).GetField("fullFileName", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+            return typeof(Form1).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
         }
 
         /// <summary>
@@ -122,8 +128,8 @@ namespace Tests.Player
 
             using (var form = new Form1())
             {
-                Assert.True(CreateWavFile(form));
-                Assert.Equal(PlayerDir + @"\temp.wav", FullFileName(form));
+                Assert.True((bool)Call(form, "createWavFile"));
+                Assert.Equal(PlayerDir + @"\temp.wav", Field(form, "fullFileName"));
             }
             AssertWav(mulaw.Select(MuLawDecoder.MuLawToLinearSample).Concat(alaw.Select(ALawDecoder.ALawToLinearSample)),
                 PlayerDir + @"\temp.wav");
@@ -145,11 +151,80 @@ namespace Tests.Player
 
             using (var form = new Form1())
             {
-                Assert.True(CreateWavFile(form));
-                Assert.Equal(PlayerDir + @"\temp.wav", FullFileName(form));
+                Assert.True((bool)Call(form, "createWavFile"));
+                Assert.Equal(PlayerDir + @"\temp.wav", Field(form, "fullFileName"));
             }
             AssertWav(mulaw.Select(MuLawDecoder.MuLawToLinearSample), PlayerDir + @"\temp.wav");
             Assert.False(File.Exists(PlayerDir + @"\temp.c12"));
+        }
+
+        /// <summary>
+        /// The MP3 frames of the file lame writes, read while it may still be writing.
+        /// </summary>
+        static List<Mp3Frame> Mp3Frames(string mp3)
+        {
+            var frames = new List<Mp3Frame>();
+            if (File.Exists(mp3))
+            {
+                using (var stream = new FileStream(mp3, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                {
+                    try
+                    {
+                        for (Mp3Frame frame; (frame = Mp3Frame.LoadFromStream(stream)) != null; )
+                            frames.Add(frame);
+                    }
+                    catch (EndOfStreamException)
+                    {
+                        // The last frame is still being written.
+                    }
+                }
+            }
+            return frames;
+        }
+
+        [Fact]
+        public void TrimToMp3_LameEncodesTheSection()
+        {
+            // Form1 starts lame.exe from Application.StartupPath, which Mono takes from the
+            // process's first argument: while this runs, that names MC.exe in the output folder.
+            string[] args = Environment.GetCommandLineArgs();
+            string[] program = args.ToArray();
+            program[0] = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MC.exe");
+            mono_runtime_set_main_args(program.Length, program);
+            using (var wav = new WaveFileWriter(@"C:\Belreren\VR\Player\Play.wav", new WaveFormat(8000, 16, 1)))
+            {
+                for (int i = 0; i < 8 * 8000; i++)
+                    wav.WriteSample((float)Math.Sin(i / 5.0) / 4);
+            }
+            string mp3 = Path.Combine(Environment.CurrentDirectory, "section.mp3");
+            var form = new Form1();
+            try
+            {
+                form.Show();
+                var waveform = (CustomControl1)Field(form, "customControl11");
+                waveform.AddSection(waveform.PixelsPerSecond);
+                TimeSpan[] section = waveform.Markers();
+                double seconds = (section[1] - section[0]).TotalSeconds;
+
+                // The dialog opens on the file type last chosen: MP3.
+                ((SaveFileDialog)Field(form, "saveFileDialog1")).FilterIndex = 2;
+                Assert.Equal(new[] { "Trim File Saved" }, PlayerJobsTests.Answering(() => Call(form, "ibtnTrim_Click", null, EventArgs.Empty), mp3));
+                List<Mp3Frame> frames = Mp3Frames(mp3);
+                for (int i = 0; i < 150 && frames.Sum(f => f.SampleCount) < seconds * 22050; i++)
+                {
+                    Thread.Sleep(200);
+                    frames = Mp3Frames(mp3);
+                }
+                Assert.All(frames, f => Assert.True(f.SampleRate == 22050 && f.ChannelMode == ChannelMode.Mono && f.BitRate == 32000));
+                // lame adds a tag frame and its encoder delay and padding: well under 0.2 s.
+                Assert.InRange(frames.Sum(f => f.SampleCount) / 22050.0, seconds, seconds + 0.2);
+            }
+            finally
+            {
+                Call(form, "StopMedia");
+                form.Dispose();
+                mono_runtime_set_main_args(args.Length, args);
+            }
         }
     }
 }

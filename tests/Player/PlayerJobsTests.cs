@@ -128,7 +128,7 @@ namespace Tests.Player
         /// Runs the action, answering the modal windows it opens: a save dialog gets fileName and
         /// Save, a message box the reply. Returns the message boxes' texts.
         /// </summary>
-        static List<string> Answering(Action action, string fileName = null, DialogResult reply = DialogResult.OK)
+        internal static List<string> Answering(Action action, string fileName = null, DialogResult reply = DialogResult.OK)
         {
             var messages = new List<string>();
             var answered = new HashSet<Form>();
