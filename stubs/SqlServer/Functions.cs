@@ -146,6 +146,8 @@ namespace SqlServerStandIn
             string t = type.ToLowerInvariant();
             int paren = t.IndexOf('(');
             if (paren >= 0) t = t.Substring(0, paren);
+            // A blank string converts to zero, or to 1900-01-01 for a date.
+            if (v is string blank && blank.Trim().Length == 0 && t.Trim() != "time" && !t.Contains("char") && !t.Contains("text")) v = 0L;
             switch (t.Trim())
             {
                 case "int": case "bigint": case "smallint": case "tinyint":

@@ -52,7 +52,12 @@ namespace SqlServerStandIn
             Run("CREATE TEMP VIEW information_schema_tables AS SELECT '" + database.Replace("'", "''") + "' AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, name AS TABLE_NAME, 'BASE TABLE' AS TABLE_TYPE FROM main.sqlite_master WHERE type = 'table';");
         }
 
-        string PathOf(string database) { return Path.Combine(dataDir, database + ".db"); }
+        /// <summary>The file of a database; names match without case, as on SQL Server.</summary>
+        string PathOf(string database)
+        {
+            return Directory.GetFiles(dataDir, "*.db").FirstOrDefault(f => Path.GetFileNameWithoutExtension(f).Equals(database, StringComparison.OrdinalIgnoreCase))
+                ?? Path.Combine(dataDir, database + ".db");
+        }
 
         void Run(string sql)
         {
@@ -127,6 +132,31 @@ namespace SqlServerStandIn
             }
             if (word == "insert") AddColumnList(t);
             sink(Query(t, parameters));
+            if (word == "create" && next == "table") AddConversions(t[TSql.Next(t, second)].Name);
+        }
+
+        /// <summary>
+        /// SQL Server converts a text value written to a number or date column to the column's type
+        /// ('' becomes 0 in an int column); triggers do the same here after each insert and update.
+        /// </summary>
+        void AddConversions(string table)
+        {
+            var sets = new List<string>();
+            using (var cmd = new SqliteCommand("SELECT name, lower(type) FROM pragma_table_info(@t);", conn))
+            {
+                cmd.Parameters.AddWithValue("@t", table);
+                using (var r = cmd.ExecuteReader())
+                    while (r.Read())
+                    {
+                        string type = r.GetString(1).Split('(')[0].Trim(), col = "\"" + r.GetString(0) + "\"";
+                        if (new[] { "int", "bigint", "smallint", "tinyint", "bit", "real", "float", "decimal", "numeric", "money", "date", "datetime", "datetime2", "smalldatetime" }.Contains(type))
+                            sets.Add(col + " = CASE WHEN typeof(" + col + ") = 'text' THEN tsql_convert('" + type + "', " + col + ") ELSE " + col + " END");
+                    }
+            }
+            if (sets.Count == 0) return;
+            foreach (string when in new[] { "INSERT", "UPDATE" })
+                Run("CREATE TRIGGER \"" + table + "_" + when + "_conversions\" AFTER " + when + " ON \"" + table + "\" BEGIN UPDATE \"" + table + "\" SET "
+                    + string.Join(", ", sets) + " WHERE rowid = NEW.rowid; END;");
         }
 
         /// <summary>INSERT INTO t VALUES (...) leaves out an identity column, as SQL Server does.</summary>
