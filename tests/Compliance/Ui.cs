@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
@@ -20,6 +21,25 @@ namespace Tests.Compliance
             SqlServerStandIn.EnsureStarted();
             // The program reads its connection string from Belreren.ini once, when it starts.
             Utility.getConnStr();
+            KeepConfiguration();
+        }
+
+        private static bool modelLoaded;
+
+        // The test host has System.Web loaded, so Entity Framework's first model load asks ASP.NET
+        // for the web root, and Mono then swaps the test's configuration for a web one without the
+        // app settings. The program itself has no System.Web loaded: load the model once here and
+        // put the test's configuration back.
+        private static void KeepConfiguration()
+        {
+            if (modelLoaded)
+                return;
+            FieldInfo field = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic);
+            object system = field.GetValue(null);
+            using (var db = new belrerenEntities())
+                db.tbl_system.Any();
+            field.SetValue(null, system);
+            modelLoaded = true;
         }
 
         public static void Db(string sql, params object[] values)
