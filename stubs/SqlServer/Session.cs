@@ -3,6 +3,7 @@
 // text in the table __procedures of their database and run when called.
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -213,6 +214,13 @@ namespace SqlServerStandIn
                             {
                                 result.Names[i] = r.GetName(i);
                                 try { result.Types[i] = r.GetDataTypeName(i); } catch (InvalidOperationException) { }
+                            }
+                            if (result.Types.Contains("REAL"))
+                            {
+                                // The provider reports a column declared "real" as REAL, as it does an expression's float value.
+                                DataTable schema = r.GetSchemaTable();
+                                for (int i = 0; i < r.FieldCount; i++)
+                                    if (result.Types[i] == "REAL" && !(schema.Rows[i]["BaseColumnName"] is DBNull)) result.Types[i] = "real";
                             }
                             List<string> hints = TSql.SelectTypes(t);
                             for (int i = 0; hints != null && hints.Count == r.FieldCount && i < r.FieldCount; i++)
