@@ -81,7 +81,7 @@ namespace SqlServerStandIn
             return database.Replace("\"", "");
         }
 
-        public void Begin() { Run("BEGIN;"); }
+        public void Begin() { Run("BEGIN IMMEDIATE;"); }
         public void Commit() { Run("COMMIT;"); }
         public void Rollback() { Run("ROLLBACK;"); }
 
@@ -97,7 +97,7 @@ namespace SqlServerStandIn
             string word = t[first].Text.ToLowerInvariant();
             int second = TSql.Next(t, first);
             string next = second < 0 ? "" : t[second].Text.ToLowerInvariant();
-            if (word == "set" || word == "print" || word == "use") return;
+            if (word == "set" || word == "print") return;
             if (word == "create" && (next == "procedure" || next == "proc"))
             {
                 CreateProcedure(t, second);
@@ -167,7 +167,7 @@ namespace SqlServerStandIn
             if (i > 0 && t[i].Is("into")) i = TSql.Next(t, i);
             if (i < 0 || !t[i].IsName) return;
             int v = TSql.Next(t, i);
-            while (v > 0 && t[v].Is(".")) v = TSql.Next(t, TSql.Next(t, v));
+            while (v > 0 && t[v].Is(".")) { i = TSql.Next(t, v); v = TSql.Next(t, i); }
             if (v < 0 || !t[v].Is("values")) return;
             string table = t[i].Name;
             var cols = new List<string>();

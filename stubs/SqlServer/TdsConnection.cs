@@ -14,7 +14,7 @@ namespace SqlServerStandIn
     class TdsConnection
     {
         const byte Batch = 1, Rpc = 3, Reply = 4, Attention = 6, Transaction = 14, Login = 16, Prelogin = 18;
-        const ushort DoneMore = 1, DoneError = 2, DoneCount = 0x10, DoneAttention = 0x20;
+        const ushort DoneMore = 1, DoneError = 2, DoneAttention = 0x20;
         static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 }; // SQL_Latin1_General_CP1_CI_AS
 
         readonly TcpClient client;
