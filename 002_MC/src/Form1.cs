@@ -195,8 +195,8 @@ namespace MC
             {
                 // This clears a temp.pcap left by an earlier run before a new one is extracted
                 // under the same name.
-                if (File.Exists(myAppPath + "\\temp.pcap"))
-                    File.Delete(myAppPath + "\\temp.pcap");
+                if (File.Exists(Path.Combine(myAppPath, "temp.pcap")))
+                    File.Delete(Path.Combine(myAppPath, "temp.pcap"));
             }
             catch (Exception e)
             {
@@ -234,8 +234,8 @@ namespace MC
                     // logged and does not change the result.
                     if (File.Exists(myAppPath + "\\temp.TSF"))
                         File.Delete(myAppPath + "\\temp.TSF");
-                    if (File.Exists(myAppPath + "\\temp.pcap"))
-                        File.Delete(myAppPath + "\\temp.pcap");
+                    if (File.Exists(Path.Combine(myAppPath, "temp.pcap")))
+                        File.Delete(Path.Combine(myAppPath, "temp.pcap"));
                 }
                 catch (Exception e)
                 {
@@ -758,8 +758,8 @@ namespace MC
             MC.Properties.Settings.Default.Save ();
             try
             {
-                if (File.Exists(myAppPath + "\\temp.pcap"))
-                    File.Delete(myAppPath + "\\temp.pcap");
+                if (File.Exists(Path.Combine(myAppPath, "temp.pcap")))
+                    File.Delete(Path.Combine(myAppPath, "temp.pcap"));
                 if (File.Exists(myAppPath + "\\temp.TSF"))
                     File.Delete(myAppPath + "\\temp.TSF");
             

@@ -134,6 +134,8 @@ namespace Tests.Player
             AssertWav(mulaw.Select(MuLawDecoder.MuLawToLinearSample).Concat(alaw.Select(ALawDecoder.ALawToLinearSample)),
                 PlayerDir + @"\temp.wav");
             Assert.False(File.Exists(PlayerDir + @"\temp.TSF"));
+            // The zip library extracts into the folder the path names, where backslash is no separator.
+            Assert.False(File.Exists(Path.Combine(PlayerDir, "temp.pcap")));
         }
 
         [Fact]
