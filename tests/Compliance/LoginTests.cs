@@ -37,24 +37,30 @@ namespace Tests.Compliance
             Ui.Db("insert into tbl_connections(pc_name, lastupdate, product_type) values (@p0, @p1, @p2)", pc, DateTime.Now.AddMinutes(-minutesAgo), productType);
         }
 
-        [Fact]
-        public void Start_ShowsLoginWindowThemedByThemeId()
+        [Theory]
+        [InlineData("23", "Breeze")]
+        [InlineData("99", "VisualStudio2012Light")]
+        public void Start_ShowsLoginWindowThemedByThemeId(string themeId, string theme)
         {
-            Ui.OnOwnThread(() =>
+            string configured = Ui.Setting("ThemeID", themeId);
+            try
             {
-                using (var login = new LoginForm())
+                Ui.OnOwnThread(() =>
                 {
-                    login.Show();
-                    Application.DoEvents();
-                    Assert.True(login.Visible);
-                    Assert.Equal('*', Ui.Field<RadTextBox>(login, "txtPassword").PasswordChar);
-                    // tests/App.config sets ThemeID 23.
-                    Assert.Equal("Breeze", Ui.Field<RadTextBox>(login, "txtUserName").ThemeName);
-                    Assert.Equal("Breeze", Ui.Field<RadTextBox>(login, "txtPassword").ThemeName);
-                    Assert.Equal("Breeze", Ui.Field<RadButton>(login, "btnLogin").ThemeName);
-                    Assert.Equal("Breeze", Ui.Field<RadButton>(login, "btnCancel").ThemeName);
-                }
-            });
+                    using (var login = new LoginForm())
+                    {
+                        login.Show();
+                        Application.DoEvents();
+                        Assert.True(login.Visible);
+                        Assert.Equal('*', Ui.Field<RadTextBox>(login, "txtPassword").PasswordChar);
+                        Assert.Equal(theme, Ui.Field<RadTextBox>(login, "txtUserName").ThemeName);
+                        Assert.Equal(theme, Ui.Field<RadTextBox>(login, "txtPassword").ThemeName);
+                        Assert.Equal(theme, Ui.Field<RadButton>(login, "btnLogin").ThemeName);
+                        Assert.Equal(theme, Ui.Field<RadButton>(login, "btnCancel").ThemeName);
+                    }
+                });
+            }
+            finally { Ui.Setting("ThemeID", configured); }
         }
 
         [Theory]

@@ -113,6 +113,17 @@ namespace Tests.Compliance
                 control.Handle.ToString();
         }
 
+        // Changes an app setting in the configuration Mono holds in memory (RefreshSection reloads
+        // nothing); returns the value it had.
+        public static string Setting(string key, string value)
+        {
+            object system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            var config = (Configuration)system.GetType().GetField("cfg", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(system);
+            string old = config.AppSettings.Settings[key].Value;
+            config.AppSettings.Settings[key].Value = value;
+            return old;
+        }
+
         public static T Field<T>(object target, string name)
         {
             return (T)target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
