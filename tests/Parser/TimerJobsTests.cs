@@ -354,6 +354,31 @@ namespace Tests.Parser
             Assert.True(File.Exists(other));
         }
 
+        [Fact]
+        public void Initialize_HangsTheCleanupOnTheTenMinuteTimer()
+        {
+            // Initialize starts the service's timers, so it runs in an application domain of its own.
+            AppDomain domain = AppDomain.CreateDomain("initialize", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.DoCallBack(InitializeAndReadCleanupHandler);
+                Assert.Equal("tmClearFilesTimer", domain.GetData("handler"));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        static void InitializeAndReadCleanupHandler()
+        {
+            Helper.Initialize();
+            foreach (FieldInfo field in typeof(Helper).GetFields(BindingFlags.Static | BindingFlags.NonPublic).Where(f => f.FieldType == typeof(Timer)))
+                ((Timer)field.GetValue(null)).Enabled = false;
+            var handler = (ElapsedEventHandler)typeof(Timer).GetField("onIntervalElapsed", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Field("tmClearFiles"));
+            AppDomain.CurrentDomain.SetData("handler", handler.Method.Name);
+        }
+
         [Theory]
         // marker in the name, what IsRecordCall says (set up below), final StatusId, archived
         [InlineData("", 1, 1, false)]
