@@ -217,9 +217,8 @@ namespace Tests.Parser
         [Fact]
         public void TSF_LargeFilesAreRecorded_SmallOnesDeleted()
         {
-            string d = DateTime.Now.ToString("ddMMyyyy");
-            Recording(vr + @"Calls\/", d + "-143000_" + d + "-143130_IN_201234_07700900123_T1_ALW_0_a_b_c_d_TAG.TSF", 25000);
-            string small = Recording(vr + @"Calls\/", d + "-150000_" + d + "-150010_IN_201234_07700900124_T1_ALW_0_a_b_c_d_TAG.TSF", 100);
+            Recording(vr + @"Calls\/", dirDate + "-143000_" + dirDate + "-143130_IN_201234_07700900123_T1_ALW_0_a_b_c_d_TAG.TSF", 25000);
+            string small = Recording(vr + @"Calls\/", dirDate + "-150000_" + dirDate + "-150010_IN_201234_07700900124_T1_ALW_0_a_b_c_d_TAG.TSF", 100);
 
             Parse();
 
@@ -239,8 +238,7 @@ namespace Tests.Parser
         {
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\JALBEVIA\DAlarm"))
                 key.SetValue("strStrip", "9");
-            string d = DateTime.Now.ToString("ddMMyyyy");
-            Recording(vr + @"Calls\/", d + "-143000_" + d + "-143130_OUT_907700900123_x_T1_ALW_0_a_b_c_d_TAG.TSF", 25000);
+            Recording(vr + @"Calls\/", dirDate + "-143000_" + dirDate + "-143130_OUT_907700900123_x_T1_ALW_0_a_b_c_d_TAG.TSF", 25000);
 
             Parse();
 
