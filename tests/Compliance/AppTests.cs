@@ -43,15 +43,17 @@ namespace Tests.Compliance
             {
                 // The login window stays hidden behind the main page, as the program's main form.
                 var login = new LoginForm();
-                login.Show();
-                login.Hide();
-                var page = new ComplianceMainPage("admin", pc);
-                page.Show();
-                var texts = page.Controls.Cast<Control>().Select(c => c.Text).ToList();
-                Assert.Contains("User : admin", texts);
-                Assert.Contains("PC : " + pc, texts);
-                page.Close();
-                // Application.Exit closed the main form too, which ends Application.Run.
+                Assert.True(Ui.RunUntilClosed(login, () =>
+                {
+                    login.Hide();
+                    var page = new ComplianceMainPage("admin", pc);
+                    page.Show();
+                    var texts = page.Controls.Cast<Control>().Select(c => c.Text).ToList();
+                    Assert.Contains("User : admin", texts);
+                    Assert.Contains("PC : " + pc, texts);
+                    page.Close();
+                }));
+                // Application.Exit closed the main form too, which ended Application.Run.
                 Assert.True(login.IsDisposed);
             });
             Assert.Equal(0, Ui.Count("pc_name = @p0 and product_type = 1", pc));

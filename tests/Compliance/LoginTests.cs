@@ -124,12 +124,14 @@ namespace Tests.Compliance
             Ui.OnOwnThread(() =>
             {
                 var login = new LoginForm();
-                login.Show();
-                SignIn(login, "admin", "secret", 0);
-                Assert.False(login.Visible);
-                Assert.Single(Application.OpenForms.Cast<Form>().OfType<ComplianceMainPage>());
-                Assert.Equal(1, Ui.Count("pc_name = @p0 and product_type = 1 and lastupdate > @p1", PC, DateTime.Now.AddMinutes(-1)));
-                Application.OpenForms.Cast<Form>().OfType<ComplianceMainPage>().First().Close();
+                Assert.True(Ui.RunUntilClosed(login, () =>
+                {
+                    SignIn(login, "admin", "secret", 0);
+                    Assert.False(login.Visible);
+                    Assert.Single(Application.OpenForms.Cast<Form>().OfType<ComplianceMainPage>());
+                    Assert.Equal(1, Ui.Count("pc_name = @p0 and product_type = 1 and lastupdate > @p1", PC, DateTime.Now.AddMinutes(-1)));
+                    Application.OpenForms.Cast<Form>().OfType<ComplianceMainPage>().First().Close();
+                }));
             });
             Assert.Equal(0, Ui.Count("product_type = 1"));
             Assert.Equal(1, Ui.Count("product_type = 2"));

@@ -52,10 +52,12 @@ namespace Tests.Parser
             {
                 try
                 {
-                    for (int i = 0; i < 100 && !LogOf(dir).Contains("ParserVR Service Start.."); i++)
+                    // OnStart logs its start before Helper.Initialize makes the folders.
+                    string imports = Path.Combine(dir, @"C:\Belreren\SQLImports");
+                    for (int i = 0; i < 100 && !(LogOf(dir).Contains("ParserVR Service Start..") && Directory.Exists(imports)); i++)
                         Thread.Sleep(200);
                     Assert.Contains("ParserVR Service Start..", LogOf(dir));
-                    Assert.True(Directory.Exists(Path.Combine(dir, @"C:\Belreren\SQLImports")));
+                    Assert.True(Directory.Exists(imports));
                     Assert.False(p.WaitForExit(1000));
                 }
                 finally

@@ -225,6 +225,7 @@ namespace Tests.Player
             {
                 Call(form, "StopMedia");
                 form.Dispose();
+                PlayerJobsTests.ReleaseTimer(form);
                 mono_runtime_set_main_args(args.Length, args);
             }
         }

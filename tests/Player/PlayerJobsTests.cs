@@ -40,6 +40,8 @@ namespace Tests.Player
                 form.Close();
                 form.Dispose();
             }
+            if (form != null)
+                ReleaseTimer(form);
             Environment.CurrentDirectory = oldDir;
             Directory.Delete(dir, true);
         }
@@ -97,6 +99,15 @@ namespace Tests.Player
         static void StopTimer()
         {
             ((System.Timers.Timer)typeof(Form1).GetField("timer", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Stop();
+        }
+
+        // Each shown Form1 hangs its timer_Elapsed on that static timer: a closed form's handler
+        // would go on ticking, and calling DoEvents, on pool threads through the later tests.
+        internal static void ReleaseTimer(Form1 form)
+        {
+            StopTimer();
+            ((System.Timers.Timer)typeof(Form1).GetField("timer", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Elapsed -=
+                (System.Timers.ElapsedEventHandler)Delegate.CreateDelegate(typeof(System.Timers.ElapsedEventHandler), form, "timer_Elapsed");
         }
 
         void TickAt(double seconds)
