@@ -96,18 +96,17 @@ namespace Tests.Player
         string PlayTip { get { return Get<ToolTip>("tooltip").GetToolTip(Get<Control>("ibtnPlay")); } }
 
         // Form1's timer is static and ticks on a pool thread; the section tests stop it and tick by hand.
-        static void StopTimer()
+        static System.Timers.Timer Timer
         {
-            ((System.Timers.Timer)typeof(Form1).GetField("timer", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Stop();
+            get { return (System.Timers.Timer)typeof(Form1).GetField("timer", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null); }
         }
 
         // Each shown Form1 hangs its timer_Elapsed on that static timer: a closed form's handler
         // would go on ticking, and calling DoEvents, on pool threads through the later tests.
         internal static void ReleaseTimer(Form1 form)
         {
-            StopTimer();
-            ((System.Timers.Timer)typeof(Form1).GetField("timer", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Elapsed -=
-                (System.Timers.ElapsedEventHandler)Delegate.CreateDelegate(typeof(System.Timers.ElapsedEventHandler), form, "timer_Elapsed");
+            Timer.Stop();
+            Timer.Elapsed -= (System.Timers.ElapsedEventHandler)Delegate.CreateDelegate(typeof(System.Timers.ElapsedEventHandler), form, "timer_Elapsed");
         }
 
         void TickAt(double seconds)
@@ -283,7 +282,7 @@ namespace Tests.Player
             Wave.AddSection(2 * pps);
 
             Menu("Play Section", 12 * pps);
-            StopTimer();
+            Timer.Stop();
             Assert.InRange(Player.Ctlcontrols.currentPosition, 10, 10.5);
             TickAt(14.9);
             Assert.Equal("Playing", Player.status);
@@ -292,7 +291,7 @@ namespace Tests.Player
             Assert.False(Get<bool>("playingSingleMarker"));
 
             Menu("Play All Sections", 12 * pps);
-            StopTimer();
+            Timer.Stop();
             Assert.InRange(Player.Ctlcontrols.currentPosition, 2, 2.5);
             TickAt(7.1);
             Assert.InRange(Player.Ctlcontrols.currentPosition, 10, 10.5);
