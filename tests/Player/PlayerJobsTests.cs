@@ -67,6 +67,7 @@ namespace Tests.Player
             using (var writer = new WaveFileWriter(Recording, new WaveFormat(8000, 16, 1)))
                 writer.WriteSamples(Ramp(seconds * 8000), 0, seconds * 8000);
             form = new Form1();
+            HoldTimer(form);
             form.Show();
             Pump(100);
         }
@@ -101,11 +102,20 @@ namespace Tests.Player
             get { return (System.Timers.Timer)typeof(Form1).GetField("timer", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null); }
         }
 
+        // X11 calls of a tick on a pool thread can deadlock Mono's driver against the test thread's
+        // (seen in ScrollWindow): the form's ticks run on the test thread, while it pumps or waits
+        // in a dialog.
+        internal static void HoldTimer(Form1 form)
+        {
+            Timer.SynchronizingObject = form;
+        }
+
         // Each shown Form1 hangs its timer_Elapsed on that static timer: a closed form's handler
         // would go on ticking, and calling DoEvents, on pool threads through the later tests.
         internal static void ReleaseTimer(Form1 form)
         {
             Timer.Stop();
+            Timer.SynchronizingObject = null;
             Timer.Elapsed -= (System.Timers.ElapsedEventHandler)Delegate.CreateDelegate(typeof(System.Timers.ElapsedEventHandler), form, "timer_Elapsed");
         }
 
