@@ -1391,6 +1391,7 @@ namespace MC
             this.customControl11.SliderPositionChanged += new System.EventHandler(this.customControl11_SliderPositionChanged);
             this.customControl11.MarkerStateChanged += new System.EventHandler(this.customControl11_MarkerStateChanged);
             this.customControl11.PlayMarker += new System.EventHandler(this.customControl11_PlayMarker);
+            this.customControl11.NoMarkers += new System.EventHandler(this.customControl11_NoMarkers);
             // 
             // MPlayer
             // 
