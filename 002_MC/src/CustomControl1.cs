@@ -302,7 +302,9 @@ namespace MyCustomControl
             base.OnPaint(e);
             Graphics g = e.Graphics;
             int scroll = -AutoScrollPosition.X;
-            int waveHeight = ClientSize.Height - RulerHeight;
+            // The ruler lies above the horizontal scroll bar, which Mono counts in ClientSize and
+            // DisplayRectangle leaves out.
+            int waveHeight = DisplayRectangle.Height - RulerHeight;
 
             using (Brush fill = new SolidBrush(Color.FromArgb(70, WindowForeColor)))
             using (Pen edge = new Pen(WindowForeColor))
