@@ -259,6 +259,21 @@ namespace Tests.Player
         }
 
         [Fact]
+        public void Ruler_OnALongRecording_ShowsAboveTheScrollBar()
+        {
+            Start(120);
+            Assert.True(Wave.HorizontalScroll.Visible);
+
+            // What the screen shows of the view: the ruler's line, a row mostly in the ruler colour
+            // (the slider and section lines may cross it), must be in it, not under the scroll bar.
+            var shown = new Bitmap(Wave.Width, Wave.Height);
+            using (Graphics g = Graphics.FromImage(shown))
+                g.CopyFromScreen(Wave.PointToScreen(Point.Empty), Point.Empty, Wave.Size);
+            int ruler = Wave.RulerForeColor.ToArgb();
+            Assert.Contains(Enumerable.Range(0, shown.Height), y => Enumerable.Range(0, shown.Width).Count(x => shown.GetPixel(x, y).ToArgb() == ruler) > shown.Width / 2);
+        }
+
+        [Fact]
         public void Sections_AddMoveRemoveClear_MarkersInOrderOfStart()
         {
             Start(20);
@@ -337,6 +352,20 @@ namespace Tests.Player
 
             Assert.Equal(new[] { "File Saved" }, messages);
             Assert.Equal(File.ReadAllBytes(Recording), File.ReadAllBytes(copy));
+        }
+
+        [Fact]
+        public void Close_AfterEverySectionIsRemoved_ClosesWithoutAsking()
+        {
+            Start(20);
+            int pps = Wave.PixelsPerSecond;
+            Wave.AddSection(2 * pps);
+            Wave.AddSection(10 * pps);
+            Menu("Remove Section", 12 * pps);
+            Menu("Clear Sections", 5 * pps);
+
+            Assert.Empty(Answering(() => { Mouse(form, "MouseClick", MouseButtons.Left, form.ClientSize.Width - 5, 5); Pump(300); }));
+            Assert.True(form.IsDisposed);
         }
 
         [Fact]
