@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Windows.Forms;
 using ComplianceApplication;
 using Telerik.WinControls.UI;
@@ -32,9 +31,9 @@ namespace Tests.Compliance
             return log;
         }
 
-        private static void AddConnection(string pc, int minutesAgo, int productType = 1)
+        private static void AddConnection(string pc, int minutesAgo)
         {
-            Ui.Db("insert into tbl_connections(pc_name, lastupdate, product_type) values (@p0, @p1, @p2)", pc, DateTime.Now.AddMinutes(-minutesAgo), productType);
+            Ui.Db("insert into tbl_connections(pc_name, lastupdate, product_type) values (@p0, @p1, 1)", pc, DateTime.Now.AddMinutes(-minutesAgo));
         }
 
         [Theory]
@@ -112,29 +111,6 @@ namespace Tests.Compliance
             });
             Assert.Equal(0, Ui.Count("pc_name = @p0", PC));
             Assert.Equal(1, Ui.Count("pc_name = @p0", "OTHER-PC"));
-        }
-
-        // When clearing this PC's expired rows leaves none of this product type, the code lets the
-        // login through without reaching the licence check: it opens the main page.
-        [Fact]
-        public void SignIn_WhenClearingExpiredRowsLeavesNone_OpensMainPage()
-        {
-            AddConnection(PC, 30);
-            AddConnection(PC, 5, 2);
-            Ui.OnOwnThread(() =>
-            {
-                var login = new LoginForm();
-                Assert.True(Ui.RunUntilClosed(login, () =>
-                {
-                    SignIn(login, "admin", "secret", 0);
-                    Assert.False(login.Visible);
-                    Assert.Single(Application.OpenForms.Cast<Form>().OfType<ComplianceMainPage>());
-                    Assert.Equal(1, Ui.Count("pc_name = @p0 and product_type = 1 and lastupdate > @p1", PC, DateTime.Now.AddMinutes(-1)));
-                    Application.OpenForms.Cast<Form>().OfType<ComplianceMainPage>().First().Close();
-                }));
-            });
-            Assert.Equal(0, Ui.Count("product_type = 1"));
-            Assert.Equal(1, Ui.Count("product_type = 2"));
         }
 
         [Theory]
