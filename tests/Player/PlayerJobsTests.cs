@@ -144,6 +144,13 @@ namespace Tests.Player
             Wave.ContextMenuStrip.Close();
         }
 
+        // The title bar's holder (close) button, at its right end.
+        void ClickHolder()
+        {
+            Mouse(form, "MouseClick", MouseButtons.Left, form.ClientSize.Width - 5, 5);
+            Pump(300);
+        }
+
         /// <summary>
         /// Runs the action, answering the modal windows it opens: a save dialog gets fileName and
         /// Save, a message box the reply. Returns the message boxes' texts.
@@ -364,7 +371,7 @@ namespace Tests.Player
             Menu("Remove Section", 12 * pps);
             Menu("Clear Sections", 5 * pps);
 
-            Assert.Empty(Answering(() => { Mouse(form, "MouseClick", MouseButtons.Left, form.ClientSize.Width - 5, 5); Pump(300); }));
+            Assert.Empty(Answering(ClickHolder));
             Assert.True(form.IsDisposed);
         }
 
@@ -374,12 +381,11 @@ namespace Tests.Player
             Start(3);
             Get<MediaSlider.MediaSlider>("mediaSlider1").Value = 4;
             Wave.AddSection(0);
-            Action holder = () => { Mouse(form, "MouseClick", MouseButtons.Left, form.ClientSize.Width - 5, 5); Pump(300); };
 
-            Assert.Equal(new[] { "Trim File not Saved. Do you really want to Exit?" }, Answering(holder, reply: DialogResult.No));
+            Assert.Equal(new[] { "Trim File not Saved. Do you really want to Exit?" }, Answering(ClickHolder, reply: DialogResult.No));
             Assert.True(form.Visible);
 
-            Answering(holder, reply: DialogResult.Yes);
+            Answering(ClickHolder, reply: DialogResult.Yes);
             Assert.True(form.IsDisposed);
             Assert.Equal(4, MC.Properties.Settings.Default.Volume);
         }
