@@ -20,14 +20,14 @@ namespace Tests.Compliance
             Ui.Db("insert into tbl_login(name, pass, usertype) values (@p0, @p1, @p2)", "clerk", "secret", 2);
         }
 
-        private static string SignIn(LoginForm login, string user, string pass, int expectedBoxes = 1)
+        private static string SignIn(LoginForm login, string user, string pass)
         {
             Ui.Field<RadTextBox>(login, "txtUserName").Text = user;
             Ui.Field<RadTextBox>(login, "txtPassword").Text = pass;
             int boxes;
             string log = Ui.Logged(() => Ui.Call(login, "btnLogin_Click", login, EventArgs.Empty), out boxes);
-            Assert.Equal(expectedBoxes, boxes);
-            Assert.True(Ui.Field<RadButton>(login, "btnLogin").Enabled || expectedBoxes == 0);
+            Assert.Equal(1, boxes);
+            Assert.True(Ui.Field<RadButton>(login, "btnLogin").Enabled);
             return log;
         }
 
