@@ -123,7 +123,7 @@ namespace ComplianceApplication
             { }
         }
 
-        public static void SetFocusOnNextControl(Control container, Control activeControl, KeyPressEventArgs e)
+        public static void SetFocusOnNextControl(Control container, Control activeControl, KeyPressEventArgs e, bool wrapped = false)
         {
             try
             {
@@ -143,13 +143,13 @@ namespace ComplianceApplication
                                 e.Handled = true;
                             }
                             else
-                                Utility.SetFocusOnNextControl(container, nextControl, e);
+                                Utility.SetFocusOnNextControl(container, nextControl, e, wrapped);
                         }
                         else
-                            Utility.SetFocusOnNextControl(container, nextControl, e);
+                            Utility.SetFocusOnNextControl(container, nextControl, e, wrapped);
                     }
-                    else
-                        Utility.SetFocusOnNextControl(container, null, e);
+                    else if (!wrapped)
+                        Utility.SetFocusOnNextControl(container, null, e, true);
                 }
             }
             catch { }
@@ -230,40 +230,41 @@ namespace ComplianceApplication
                 FileInfo fi = new FileInfo(iniFilePath);
 
                 string testText = string.Empty;
-                StreamReader oSR = new StreamReader(fi.OpenRead());
-                while (oSR.Peek() != -1)
+                using (StreamReader oSR = new StreamReader(fi.OpenRead()))
                 {
-                    testText = oSR.ReadLine();
-                    if (testText.ToLower().Contains("host"))
+                    while (oSR.Peek() != -1)
                     {
-                        string[] parts = testText.Split('=');
-                        strServer = "server=" + parts[1].ToString() + ";";
-                    }
-                    else if (testText.ToLower().Contains("databasename"))
-                    {
-                        string[] parts = testText.Split('=');
-                        strDatabase = "database=" + parts[1].ToString() + ";";
-                    }
-                    else if (testText.ToLower().Contains("usewindowsauth"))
-                    {
-                        bUseWindowsAuth = true;
-                        string[] parts = testText.Split('=');
+                        testText = oSR.ReadLine();
+                        if (testText.ToLower().Contains("host"))
+                        {
+                            string[] parts = testText.Split('=');
+                            strServer = "server=" + parts[1].ToString() + ";";
+                        }
+                        else if (testText.ToLower().Contains("databasename"))
+                        {
+                            string[] parts = testText.Split('=');
+                            strDatabase = "database=" + parts[1].ToString() + ";";
+                        }
+                        else if (testText.ToLower().Contains("usewindowsauth"))
+                        {
+                            bUseWindowsAuth = true;
+                            string[] parts = testText.Split('=');
 
-                        strCon = parts[1].ToString().Equals("0") ? "False" : "True";
-                        strIntSecurity = "integrated security=" + strCon + ";";
-                    }
-                    else if (testText.ToLower().Contains("username"))
-                    {
-                        string[] parts = testText.Split('=');
-                        strUser = "Uid=" + parts[1].ToString() + ";";
-                    }
-                    else if (testText.ToLower().Contains("password"))
-                    {
-                        string[] parts = testText.Split('=');
-                        strPassword = "Pwd=" + parts[1].ToString() + ";";
+                            strCon = parts[1].ToString().Equals("0") ? "False" : "True";
+                            strIntSecurity = "integrated security=" + strCon + ";";
+                        }
+                        else if (testText.ToLower().Contains("username"))
+                        {
+                            string[] parts = testText.Split('=');
+                            strUser = "Uid=" + parts[1].ToString() + ";";
+                        }
+                        else if (testText.ToLower().Contains("password"))
+                        {
+                            string[] parts = testText.Split(new char[] { '=' }, 2);
+                            strPassword = "Pwd=" + parts[1].ToString() + ";";
+                        }
                     }
                 }
-                oSR.Close();
 
                 if (bUseWindowsAuth)
                 {
@@ -322,17 +323,18 @@ namespace ComplianceApplication
                 FileInfo fi = new FileInfo(iniFilePath);
 
                 string testText = string.Empty;
-                StreamReader oSR = new StreamReader(fi.OpenRead());
-                while (oSR.Peek() != -1)
+                using (StreamReader oSR = new StreamReader(fi.OpenRead()))
                 {
-                    testText = oSR.ReadLine();
-                    if (testText.ToLower().Contains("storagepath"))
+                    while (oSR.Peek() != -1)
                     {
-                        string[] parts = testText.Split('=');
-                        recordingStoragePath = parts[1].ToString();
+                        testText = oSR.ReadLine();
+                        if (testText.ToLower().Contains("storagepath"))
+                        {
+                            string[] parts = testText.Split('=');
+                            recordingStoragePath = parts[1].ToString();
+                        }
                     }
                 }
-                oSR.Close();
 
             }
             catch (Exception ex)
