@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Configuration;
 using System.Data;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Windows.Forms;
 using ComplianceApplication;
 using Telerik.WinControls.UI;
@@ -116,7 +117,7 @@ namespace ComplianceApplication
                     {
                         if (login.First().usertype.ToString().Equals("1"))
                         {
-                            if (login.First().name.Equals(strUserName) && login.First().pass.Equals(strPassword))
+                            if (login.First().name.Equals(strUserName) && VerifyPassword(strPassword, login.First().pass))
                             {
                                 #region"Concurrent Access check to the Application"
 
@@ -161,6 +162,36 @@ namespace ComplianceApplication
                 btnLogin.Enabled = true;
             }
 
+        }
+
+        /// <summary>
+        /// The form tbl_login.pass holds a password in: a salted PBKDF2 (SHA-256) hash, "salt:hash" in
+        /// Base64. With no salt given, a new random one is made.
+        /// </summary>
+        public static string HashPassword(string password, byte[] salt = null)
+        {
+            if (salt == null)
+            {
+                salt = new byte[16];
+                using (var rng = RandomNumberGenerator.Create())
+                    rng.GetBytes(salt);
+            }
+            using (var pbkdf2 = new Rfc2898DeriveBytes(password, salt, 10000, HashAlgorithmName.SHA256))
+            {
+                return Convert.ToBase64String(salt) + ":" + Convert.ToBase64String(pbkdf2.GetBytes(32));
+            }
+        }
+
+        private static bool VerifyPassword(string password, string storedPass)
+        {
+            int colon = (storedPass ?? string.Empty).IndexOf(':');
+            if (colon < 0)
+                return false;
+            string computed = HashPassword(password, Convert.FromBase64String(storedPass.Substring(0, colon)));
+            int diff = computed.Length ^ storedPass.Length;
+            for (int i = 0; i < Math.Min(computed.Length, storedPass.Length); i++)
+                diff |= computed[i] ^ storedPass[i];
+            return diff == 0;
         }
 
         public bool IsConcurrentLoginAllowed(string PCName, int productType, ref string strError)

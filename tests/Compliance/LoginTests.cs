@@ -16,8 +16,9 @@ namespace Tests.Compliance
             Ui.Db("delete from tbl_login");
             Ui.Db("delete from tbl_connections");
             Ui.Db("delete from tbl_system");
-            Ui.Db("insert into tbl_login(name, pass, usertype) values (@p0, @p1, @p2)", "admin", "secret", 1);
-            Ui.Db("insert into tbl_login(name, pass, usertype) values (@p0, @p1, @p2)", "clerk", "secret", 2);
+            Ui.Db("insert into tbl_login(name, pass, usertype) values (@p0, @p1, @p2)", "admin", LoginForm.HashPassword("secret"), 1);
+            Ui.Db("insert into tbl_login(name, pass, usertype) values (@p0, @p1, @p2)", "clerk", LoginForm.HashPassword("secret"), 2);
+            Ui.Db("insert into tbl_login(name, pass, usertype) values (@p0, @p1, @p2)", "plain", "secret", 1);
         }
 
         private static string SignIn(LoginForm login, string user, string pass)
@@ -68,6 +69,7 @@ namespace Tests.Compliance
         [InlineData("nobody", "secret", "Invalid User!")]
         [InlineData("clerk", "secret", "User not authorized to login.")]
         [InlineData("admin", "wrong", "Username and Password do not match.")]
+        [InlineData("plain", "secret", "Username and Password do not match.")]
         public void SignIn_RefusesWithMessageAndLog(string user, string pass, string expected)
         {
             Ui.OnOwnThread(() =>
