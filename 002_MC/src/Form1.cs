@@ -145,6 +145,8 @@ namespace MC
             // At 200 ms the slider moves and section ends are checked five times a second.
             timer.Interval = 200;
             timer.AutoReset = true;
+            // Ticks run on the form's thread, which owns the controls and the player.
+            timer.SynchronizingObject = this;
             timer.Elapsed+=new ElapsedEventHandler(timer_Elapsed);
             applytheme();
             xtl.ThemeForm = this;

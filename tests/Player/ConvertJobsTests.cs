@@ -200,7 +200,6 @@ namespace Tests.Player
             }
             string mp3 = Path.Combine(Environment.CurrentDirectory, "section.mp3");
             var form = new Form1();
-            PlayerJobsTests.HoldTimer(form);
             try
             {
                 form.Show();

@@ -67,7 +67,6 @@ namespace Tests.Player
             using (var writer = new WaveFileWriter(Recording, new WaveFormat(8000, 16, 1)))
                 writer.WriteSamples(Ramp(seconds * 8000), 0, seconds * 8000);
             form = new Form1();
-            HoldTimer(form);
             form.Show();
             Pump(100);
         }
@@ -96,18 +95,10 @@ namespace Tests.Player
         AxWindowsMediaPlayer Player { get { return Get<AxWindowsMediaPlayer>("MPlayer"); } }
         string PlayTip { get { return Get<ToolTip>("tooltip").GetToolTip(Get<Control>("ibtnPlay")); } }
 
-        // Form1's timer is static and ticks on a pool thread; the section tests stop it and tick by hand.
+        // Form1's timer is static; the section tests stop it and tick by hand.
         static System.Timers.Timer Timer
         {
             get { return (System.Timers.Timer)typeof(Form1).GetField("timer", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null); }
-        }
-
-        // X11 calls of a tick on a pool thread can deadlock Mono's driver against the test thread's
-        // (seen in ScrollWindow): the form's ticks run on the test thread, while it pumps or waits
-        // in a dialog.
-        internal static void HoldTimer(Form1 form)
-        {
-            Timer.SynchronizingObject = form;
         }
 
         // Each shown Form1 hangs its timer_Elapsed on that static timer: a closed form's handler
@@ -184,9 +175,12 @@ namespace Tests.Player
         }
 
         [Fact]
-        public void Start_TitledWaveformFittedPlayingAndSliderFollows()
+        public void Start_TitledWaveformFittedPlayingAndSliderFollowsOnTheFormsThread()
         {
             Start(20);
+            var threads = new HashSet<int>();
+            System.Timers.ElapsedEventHandler tick = (s, e) => threads.Add(Thread.CurrentThread.ManagedThreadId);
+            Timer.Elapsed += tick;
 
             Assert.Equal("Call Recording Player", form.TitleBar.TitleBarCaption);
             Assert.Equal(TimeSpan.FromSeconds(20), Wave.TimeDuration);
@@ -194,7 +188,9 @@ namespace Tests.Player
             Assert.Equal(8000 / Wave.PixelsPerSecond, Wave.SamplesPerPixel);
             Assert.Equal("Playing", Player.status);
             Pump(700);
+            Timer.Elapsed -= tick;
             Assert.InRange(Wave.SliderPosition, 1, Player.Ctlcontrols.currentPosition * Wave.PixelsPerSecond + 1);
+            Assert.Equal(new[] { Thread.CurrentThread.ManagedThreadId }, threads);
         }
 
         [Fact]
