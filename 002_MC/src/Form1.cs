@@ -420,9 +420,9 @@ namespace MC
             // A recording narrower than the control at the current scale is stretched to fill it.
             // For example, 20 s at 10 px/s is 200 px, which is under 608 px, so the scale becomes
             // 608 / 20 = 30 px/s. Longer recordings go back to the configured default. (int)tsec
-            // drops the fraction, so 20.9 s counts as 20.
+            // drops the fraction, so 20.9 s counts as 20, and a recording under a second as one.
             if ((int)tsec * customControl11.PixelsPerSecond < customControl11.Width)
-                customControl11.PixelsPerSecond = (int)customControl11.Width / (int)tsec; 
+                customControl11.PixelsPerSecond = (int)customControl11.Width / Math.Max((int)tsec, 1); 
             else
                 customControl11.PixelsPerSecond = defaultPixPerSec;    
 

@@ -62,10 +62,11 @@ namespace Tests.Player
             }
         }
 
-        void Start(int seconds)
+        void Start(double seconds)
         {
+            int count = (int)(seconds * 8000);
             using (var writer = new WaveFileWriter(Recording, new WaveFormat(8000, 16, 1)))
-                writer.WriteSamples(Ramp(seconds * 8000), 0, seconds * 8000);
+                writer.WriteSamples(Ramp(count), 0, count);
             form = new Form1();
             form.Show();
             Pump(100);
@@ -191,6 +192,16 @@ namespace Tests.Player
             Timer.Elapsed -= tick;
             Assert.InRange(Wave.SliderPosition, 1, Player.Ctlcontrols.currentPosition * Wave.PixelsPerSecond + 1);
             Assert.Equal(new[] { Thread.CurrentThread.ManagedThreadId }, threads);
+        }
+
+        [Fact]
+        public void Start_ARecordingUnderASecond_FillsTheViewAndPlays()
+        {
+            Assert.Empty(Answering(() => Start(0.5)));
+
+            Assert.Equal(TimeSpan.FromSeconds(0.5), Wave.TimeDuration);
+            Assert.Equal(Wave.Width, Wave.PixelsPerSecond);
+            Assert.Equal("Playing", Player.status);
         }
 
         [Fact]
