@@ -729,11 +729,16 @@ namespace MC
             ibtnTrim.Enabled = true;
 
             // During marker playback, the markers are re-read and the end of the selected section
-            // recomputed, so moving its end marker moves where playback stops.
+            // recomputed, so moving its end marker moves where playback stops. If removals leave no
+            // section at the selected index, its old end stays; if none at the one playing all,
+            // play-all ends and playback goes on, as when every section is removed.
             if (playingSingleMarker || playingAllMarkers)
             {
                 markerDuration = customControl11.Markers();
-                upperLimit = new TimeSpan(0, 0, (int)markerDuration[selectedMarker + 1].TotalSeconds);
+                if (selectedMarker + 1 < markerDuration.Length)
+                    upperLimit = new TimeSpan(0, 0, (int)markerDuration[selectedMarker + 1].TotalSeconds);
+                if (nowPlayingMarker + 1 >= markerDuration.Length)
+                    playingAllMarkers = false;
             }
 
         }

@@ -341,6 +341,30 @@ namespace Tests.Player
         }
 
         [Fact]
+        public void SectionsRemovedWhilePlaying_SectionStopsAtItsEnd_PlayAllEnds()
+        {
+            Start(20);
+            int pps = Wave.PixelsPerSecond;
+            Wave.AddSection(2 * pps);
+            Wave.AddSection(10 * pps);
+
+            Menu("Play Section", 12 * pps);
+            Timer.Stop();
+            Menu("Remove Section", 3 * pps);
+            TickAt(15.1);
+            Assert.NotEqual("Playing", Player.status);
+
+            Wave.AddSection(2 * pps);
+            Menu("Play All Sections", 3 * pps);
+            Timer.Stop();
+            TickAt(7.1);
+            Menu("Remove Section", 3 * pps);
+            TickAt(12);
+            Assert.Equal("Playing", Player.status);
+            Assert.False(Get<bool>("playingAllMarkers"));
+        }
+
+        [Fact]
         public void TrimToWav_SavesTheSectionsInOrder()
         {
             Start(20);
