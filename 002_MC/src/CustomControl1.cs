@@ -201,17 +201,15 @@ namespace MyCustomControl
         }
 
         /// <summary>
-        /// Adds a section of CuttingWindowSize seconds from the second under the content pixel x,
-        /// cut at the recording's last whole second. Section edges stay on whole seconds, as the
-        /// form's section playback compares whole seconds.
+        /// Adds a section of CuttingWindowSize seconds from the content pixel x, cut at the end of
+        /// the recording.
         /// </summary>
         public void AddSection(int x)
         {
-            double start = Math.Floor((double)x / pixelsPerSecond);
-            double end = Math.Min(start + CuttingWindowSize, Math.Floor(timeDuration.TotalSeconds));
-            if (start < 0 || end <= start)
+            double start = (double)x / pixelsPerSecond;
+            if (start < 0 || start >= timeDuration.TotalSeconds)
                 return;
-            sections.Add(new double[] { start, end });
+            sections.Add(new double[] { start, Math.Min(start + CuttingWindowSize, timeDuration.TotalSeconds) });
             MarkersChanged();
         }
 
@@ -273,7 +271,7 @@ namespace MyCustomControl
             Cursor = dragSection != null || EdgeAt(x, out edge) != null ? Cursors.SizeWE : Cursors.Default;
             if (dragSection == null)
                 return;
-            double seconds = Math.Max(0, Math.Min(Math.Floor(timeDuration.TotalSeconds), Math.Round((double)x / pixelsPerSecond)));
+            double seconds = Math.Max(0, Math.Min(timeDuration.TotalSeconds, (double)x / pixelsPerSecond));
             // A section stays at least one second long.
             if (dragEdge == 0)
                 dragSection[0] = Math.Min(seconds, dragSection[1] - 1);

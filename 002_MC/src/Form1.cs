@@ -344,9 +344,10 @@ namespace MC
                 TimeSpan timenow = new TimeSpan(0, 0, (int)d / 1000);
 
                 // The limits are read again from markerDuration on every tick, so a marker moved
-                // during play-all applies at once.
+                // during play-all applies at once. The end is cut to whole seconds to match the
+                // position.
                 lowerLimit = markerDuration[nowPlayingMarker];
-                upperLimit = markerDuration[nowPlayingMarker + 1];
+                upperLimit = new TimeSpan(0, 0, (int)markerDuration[nowPlayingMarker + 1].TotalSeconds);
 
                 if (timenow.CompareTo(upperLimit) == 0)
                 {

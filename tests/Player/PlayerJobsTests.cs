@@ -294,15 +294,14 @@ namespace Tests.Player
             int pps = Wave.PixelsPerSecond;
             Func<double[]> markers = () => Wave.Markers().Select(m => Math.Round(m.TotalSeconds, 2)).ToArray();
 
-            // Section edges fall on whole seconds, as section playback compares whole seconds.
-            Menu("Add Section", 10 * pps + pps / 2);
+            Menu("Add Section", 10 * pps);
             Wave.AddSection(2 * pps);
             Assert.Equal(new double[] { 2, 7, 10, 15 }, markers());
             Assert.True(Get<bool>("saved"));
 
             // Dragging the first section's end from 7 s to 9 s.
             Mouse(Wave, "MouseDown", MouseButtons.Left, 7 * pps);
-            Mouse(Wave, "MouseMove", MouseButtons.Left, 9 * pps + pps / 3);
+            Mouse(Wave, "MouseMove", MouseButtons.Left, 9 * pps);
             Mouse(Wave, "MouseUp", MouseButtons.Left, 9 * pps);
             Assert.Equal(new double[] { 2, 9, 10, 15 }, markers());
 
@@ -317,12 +316,13 @@ namespace Tests.Player
         {
             Start(20);
             int pps = Wave.PixelsPerSecond;
-            Wave.AddSection(10 * pps);
-            Wave.AddSection(2 * pps);
+            // Sections from about 10.5 s to 15.5 s and 2.5 s to 7.5 s.
+            Wave.AddSection(10 * pps + pps / 2);
+            Wave.AddSection(2 * pps + pps / 2);
 
             Menu("Play Section", 12 * pps);
             Timer.Stop();
-            Assert.InRange(Player.Ctlcontrols.currentPosition, 10, 10.5);
+            Assert.InRange(Player.Ctlcontrols.currentPosition, 10.4, 11);
             TickAt(14.9);
             Assert.Equal("Playing", Player.status);
             TickAt(15.1);
@@ -331,9 +331,9 @@ namespace Tests.Player
 
             Menu("Play All Sections", 12 * pps);
             Timer.Stop();
-            Assert.InRange(Player.Ctlcontrols.currentPosition, 2, 2.5);
+            Assert.InRange(Player.Ctlcontrols.currentPosition, 2.4, 3);
             TickAt(7.1);
-            Assert.InRange(Player.Ctlcontrols.currentPosition, 10, 10.5);
+            Assert.InRange(Player.Ctlcontrols.currentPosition, 10.4, 11);
             Assert.Equal("Playing", Player.status);
             TickAt(15.1);
             Assert.NotEqual("Playing", Player.status);
