@@ -319,7 +319,7 @@ namespace MC
                 // 12300, msPerPixel is 100 and the slider goes to 123.
                 d = (MPlayer.Ctlcontrols.currentPosition) * 1000;
 
-                double msPerPixel = 1000 / customControl11.PixelsPerSecond;
+                double msPerPixel = 1000.0 / customControl11.PixelsPerSecond;
                 double sliderPos = Math.Round(d / msPerPixel);
                 customControl11.SliderPosition = sliderPos;
             }
