@@ -619,15 +619,15 @@ namespace MC
                 if (settings.ShowDialog(this) == DialogResult.OK)
                 {
                     // This reloads the saved values; ApplyCurrentSettings then resets the scale,
-                    // and a changed scale becomes the new default before the waveform is refitted.
+                    // a changed scale becomes the new default, and the waveform is refitted.
                     Properties.Settings.Default.Reload();
                     ApplyCurrentSettings();
 
                     if (customControl11.PixelsPerSecond != defaultPixPerSec)
                     {
                         defaultPixPerSec = customControl11.PixelsPerSecond;
-                        AdjustWaveform(tsec);
                     }
+                    AdjustWaveform(tsec);
                     
                 }
             }
