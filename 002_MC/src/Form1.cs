@@ -554,7 +554,7 @@ namespace MC
                     /// <param name="Title">Title of dlg box
                     saveFileDialog1.Title = "Save Trimmed File";
                     /// <param name="Current Directory">Initial Directory
-                    saveFileDialog1.InitialDirectory = Application.StartupPath;
+                    saveFileDialog1.InitialDirectory = Properties.Settings.Default.SaveDir != "" ? Properties.Settings.Default.SaveDir : Application.StartupPath;
                     ///<param name="DefaultFileName">Default filename
                     saveFileDialog1.FileName = "EmailWaveFile";
                     ///<param name="OverwritePrompt"> prompts for overwrting an existing file
@@ -666,7 +666,7 @@ namespace MC
             /// <param name="Title">Title of dlg box
             saveFileDialog1.Title = "Save File";
             /// <param name="Current Directory">Initial Directory
-            saveFileDialog1.InitialDirectory = Application.StartupPath;
+            saveFileDialog1.InitialDirectory = Properties.Settings.Default.SaveDir != "" ? Properties.Settings.Default.SaveDir : Application.StartupPath;
             ///<param name="DefaultFileName">Default filename
             saveFileDialog1.FileName = "RecordingFile";
             ///<param name="OverwritePrompt"> prompts for overwrting an existing file
