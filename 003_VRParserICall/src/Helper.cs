@@ -332,7 +332,7 @@ namespace VRParserICall
                 catch (Exception ex)
                 {
                     myAppLogs.WriteLog("Error:Reading registry" + ex);
-                    if (VrDirectory.Length < 2) VrDirectory = @"c:\belreren\vr\files\";
+                    if (VrDirectory == null || VrDirectory.Length < 2) VrDirectory = @"c:\belreren\vr\files\";
                     VROutputDir = VrDirectory;
                 }
 
@@ -343,7 +343,7 @@ namespace VRParserICall
 
                 using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\JALBEVIA\DAlarm", false))
                 {
-                    VROutputDir = (string)key.GetValue("VrPath");
+                    if (key != null) VROutputDir = (string)key.GetValue("VrPath");
                     iVrChannels = 0;
 
                     try

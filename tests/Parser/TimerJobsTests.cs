@@ -152,6 +152,15 @@ namespace Tests.Parser
             {
                 SetAppSetting("VROutputDir", "");
             }
+
+            // First start: neither key exists yet.
+            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Belreren\EyeSDN-USB");
+            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\JALBEVIA\DAlarm");
+            typeof(Helper).GetField("VrDirectory", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            ((Timer)Field("Timer1")).Enabled = false;
+            Fire("Timer2Timer");
+            Assert.True(((Timer)Field("Timer1")).Enabled);
+            Assert.Equal(@"c:\belreren\vr\files\", Field("VrDirectory"));
         }
 
         [Fact]
