@@ -501,7 +501,7 @@ namespace VRParserICall
         {
             try
             {
-                string strSql = "UPDATE tblvrcalls SET smdr_call_id =(select top 1 call_id from tmsdata t where t.destcli like '#39%#39' + substring(tblvrcalls.callercli,len(tblvrcalls.callercli)-6,7)+'#39%#39' and t.direction=tblvrcalls.direction   and ( t.calltime > tblvrcalls.calltime - 245 or t.calltime < tblvrcalls.calltime + 240) and  convert(date,t.calldate) = convert(date,tblvrcalls.calldate) order by record_id desc )  where calldate > convert(date,getdate()-4) and  calldate < convert(date,getdate())  and (smdr_call_id=0 or smdr_call_id is null);";
+                string strSql = "UPDATE tblvrcalls SET smdr_call_id =(select top 1 call_id from tmsdata t where t.destcli like '#39%#39' + substring(tblvrcalls.callercli,len(tblvrcalls.callercli)-6,7)+'#39%#39' and t.direction=tblvrcalls.direction   and ( t.calltime > tblvrcalls.calltime - 245 and t.calltime < tblvrcalls.calltime + 240) and  convert(date,t.calldate) = convert(date,tblvrcalls.calldate) order by record_id desc )  where calldate > convert(date,getdate()-4) and  calldate < convert(date,getdate())  and (smdr_call_id=0 or smdr_call_id is null);";
                 myData.RunSQL(strSql);
 
                 string strSql1 = "UPDATE tblvrcalls SET agent_id =(select top 1 extno from tmsdata t where call_id =smdr_call_id and  convert(date,t.calldate) =convert(date,tblvrcalls.calldate) order by record_id desc ) where calldate > convert(date,getdate()-4) and  calldate < convert(date,getdate()) and agent_id is null;";
@@ -1015,33 +1015,33 @@ namespace VRParserICall
                 string strSql = "";
                 string strSql1 = "", strSql2 = "", strSql3 = "", strSql4 = "", strSql5 = "", strSql6 = "", strSql7 = "";
                 strSql += "UPDATE tblvrcalls SET smdr_call_id =(select max( callid) from rawdata t where t.destcli like '%' + Substring(tblvrcalls.callercli,2,8)+'%' and t.direction=tblvrcalls.direction  ";
-                strSql += " and ( t.calltime > tblvrcalls.calltime - 240 or t.calltime < tblvrcalls.calltime + 240)    ";
+                strSql += " and ( t.calltime > tblvrcalls.calltime - 240 and t.calltime < tblvrcalls.calltime + 240)    ";
                 if (!blAastra) strSql += " and trunk = (select trunk_id from tbl_trunk tk where tk.vr_deviceid=tblvrcalls.deviceid and tk.vr_trunk= tblvrcalls.trunk)";
                 strSql += "and  convert(date,t.calldate) =convert(date,getdate()) ) ";
                 strSql += "where calldate =convert(date,getdate()) and (smdr_call_id=0 or smdr_call_id is null);  ";
                 myData.RunSQL(strSql);
 
                 strSql1 += "UPDATE tblvrcalls SET smdr_call_id =(select max( callid) from rawdata t where t.port like '%' + Substring(tblvrcalls.destcli,len(tblvrcalls.destcli)-2,3) and t.direction=tblvrcalls.direction  ";
-                strSql1 += " and ( t.calltime > tblvrcalls.calltime - 240 or t.calltime < tblvrcalls.calltime + 240)    ";
+                strSql1 += " and ( t.calltime > tblvrcalls.calltime - 240 and t.calltime < tblvrcalls.calltime + 240)    ";
                 if (!blAastra) strSql1 += " and trunk = (select trunk_id from tbl_trunk tk where tk.vr_deviceid=tblvrcalls.deviceid and tk.vr_trunk= tblvrcalls.trunk)";
                 strSql1 += "and  convert(date,t.calldate) =convert(date,getdate()) ) ";
                 strSql1 += "where calldate =convert(date,getdate()) and direction='I' and callercli = 'Anonymous' and (smdr_call_id=0 or smdr_call_id is null);  ";
                 myData.RunSQL(strSql1);
 
                 strSql2 += "UPDATE tblvrcalls SET smdr_call_id =(select max( callid) from rawdata t where (t.destcli like '%' + Substring(tblvrcalls.callercli,2,8)+'%' or ( len(t.destcli)<2 and tblvrcalls.callercli like 'Anonymous')) and t.direction=tblvrcalls.direction  ";
-                strSql2 += " and ( t.calltime > tblvrcalls.calltime - 240 or t.calltime < tblvrcalls.calltime + 240)    ";
+                strSql2 += " and ( t.calltime > tblvrcalls.calltime - 240 and t.calltime < tblvrcalls.calltime + 240)    ";
                 strSql2 += "and  convert(date,t.calldate) =convert(date,getdate()) ) ";
                 strSql2 += "where tblvrcalls.calldate =convert(date,getdate()) and (smdr_call_id=0 or smdr_call_id is null);  ";
                 myData.RunSQL(strSql2);
 
                 strSql3 += "UPDATE tblvrcalls SET smdr_call_id =(select max( callid) from rawdata t where t.port like '%' + Substring(tblvrcalls.destcli,len(tblvrcalls.destcli)-2,3)  and t.direction=tblvrcalls.direction  ";
-                strSql3 += " and ( t.calltime > tblvrcalls.calltime - 240 or t.calltime < tblvrcalls.calltime + 240)    ";
+                strSql3 += " and ( t.calltime > tblvrcalls.calltime - 240 and t.calltime < tblvrcalls.calltime + 240)    ";
                 strSql3 += "and  convert(date,t.calldate) =convert(date,getdate())  ) ";
                 strSql3 += "where tblvrcalls.calldate =convert(date,getdate()) and direction='I' and tblvrcalls.callercli like 'Anonymous' and (smdr_call_id=0 or smdr_call_id is null);  ";
                 myData.RunSQL(strSql3);
 
                 strSql4 += "UPDATE tblvrcalls SET smdr_call_id =(select max( callid) from rawdata t where Substring(t.destcli,len(t.destcli)-5,6)=Substring(tblvrcalls.callercli,len(tblvrcalls.callercli)-5,6) and t.direction=tblvrcalls.direction  ";
-                strSql4 += " and ( t.calltime > tblvrcalls.calltime - 240 or t.calltime < tblvrcalls.calltime + 240)    ";
+                strSql4 += " and ( t.calltime > tblvrcalls.calltime - 240 and t.calltime < tblvrcalls.calltime + 240)    ";
                 if (!blAastra) strSql4 += " and trunk = (select trunk_id from tbl_trunk tk where tk.vr_deviceid=tblvrcalls.deviceid and tk.vr_trunk= tblvrcalls.trunk)";
                 strSql4 += "and  convert(date,t.calldate) =convert(date,getdate()) ) ";
                 strSql4 += "where calldate =convert(date,getdate()) and direction='O' and (smdr_call_id=0 or smdr_call_id is null);  ";
@@ -1053,7 +1053,7 @@ namespace VRParserICall
 
                 strSql6 += "UPDATE tblvrcalls SET smdr_call_id =(select top 1 call_id from tmsdata t   ";
                 strSql6 += " where t.destcli like '%' + Substring(tblvrcalls.callercli,len(tblvrcalls.callercli)-6,7)+'%' and t.direction=tblvrcalls.direction   ";
-                strSql6 += "       and ( t.calltime > tblvrcalls.calltime - 245 or t.calltime < tblvrcalls.calltime + 240) ";
+                strSql6 += "       and ( t.calltime > tblvrcalls.calltime - 245 and t.calltime < tblvrcalls.calltime + 240) ";
                 strSql6 += " and  convert(date,t.calldate) = convert(date,tblvrcalls.calldate) order by record_id desc )  ";
                 strSql6 += " where calldate = convert(date,getdate()) and (smdr_call_id=0 or smdr_call_id is null);   ";
                 myData.RunSQL(strSql6);
@@ -1142,13 +1142,13 @@ namespace VRParserICall
                 string strSql1 = "", strSql2 = "";
 
                 strSql += "UPDATE tblvrcalls SET smdr_call_id =(select max( record_id) from tmsdata t where t.destcli like '%' + Substring(tblvrcalls.callercli,2,8)+'%' and t.direction=tblvrcalls.direction  ";
-                strSql += " and ( t.calltime > tblvrcalls.calltime - 245 or t.calltime < tblvrcalls.calltime + 240)    ";
+                strSql += " and ( t.calltime > tblvrcalls.calltime - 245 and t.calltime < tblvrcalls.calltime + 240)    ";
                 strSql += "and  convert(date,t.calldate) ='" + DateStr + "' ) ";
                 strSql += "where calldate ='" + DateStr + "' and (smdr_call_id=0 or smdr_call_id is null);  ";
                 myData.RunSQL(strSql);
 
                 strSql1 += "UPDATE tblvrcalls SET smdr_call_id =(select max( record_id) from tmsdata t where t.destcli = '' and t.direction=tblvrcalls.direction  ";
-                strSql1 += " and ( t.calltime > tblvrcalls.calltime - 245 or t.calltime < tblvrcalls.calltime + 240)    ";
+                strSql1 += " and ( t.calltime > tblvrcalls.calltime - 245 and t.calltime < tblvrcalls.calltime + 240)    ";
                 strSql1 += "and  convert(date,t.calldate) ='" + DateStr + "' ) ";
                 strSql1 += "where calldate ='" + DateStr + "' and (smdr_call_id=0 or smdr_call_id is null);  ";
                 myData.RunSQL(strSql1);
@@ -1189,14 +1189,14 @@ namespace VRParserICall
                     string strSql1 = "", strSql2 = "";
 
                     strSql += "UPDATE tblvrcalls SET smdr_call_id =(select top 1 call_id from tmsdata t where t.destcli like '%' + Substring(tblvrcalls.callercli,2,8)+'%' and t.direction=tblvrcalls.direction  ";
-                    if (blCCA) strSql += " and ( t.calltime > ((tblvrcalls.calltime/60) - 5) or t.calltime < ((tblvrcalls.calltime/60) + 5) )    "; else strSql += " and ( t.calltime > tblvrcalls.calltime - 245 or t.calltime < tblvrcalls.calltime + 240)    ";
+                    if (blCCA) strSql += " and ( t.calltime > ((tblvrcalls.calltime/60) - 5) and t.calltime < ((tblvrcalls.calltime/60) + 5) )    "; else strSql += " and ( t.calltime > tblvrcalls.calltime - 245 and t.calltime < tblvrcalls.calltime + 240)    ";
                     if (!blAastra) strSql += " and trunk = (select trunk_id from tbl_trunk tk where tk.vr_deviceid=tblvrcalls.deviceid and tk.vr_trunk= tblvrcalls.trunk)";
                     strSql += "and  convert(date,t.calldate) ='" + DateTime.Now.ToString("yyyy-MM-dd") + "' order by record_id desc ) ";
                     strSql += "where calldate ='" + DateTime.Now.ToString("yyyy-MM-dd") + "' and (smdr_call_id=0 or smdr_call_id is null);  ";
                     myData.RunSQL(strSql);
 
                     strSql1 += "UPDATE tblvrcalls SET smdr_call_id =(select top 1 call_id from tmsdata t where t.destcli like '%' + Substring(tblvrcalls.callercli,2,8)+'%' and t.direction=tblvrcalls.direction  ";
-                    if (blCCA) strSql1 += " and ( t.calltime > ((tblvrcalls.calltime/60) - 5) or t.calltime < ((tblvrcalls.calltime/60) + 5) )    "; else strSql1 += " and ( t.calltime > tblvrcalls.calltime - 245 or t.calltime < tblvrcalls.calltime + 240)    ";
+                    if (blCCA) strSql1 += " and ( t.calltime > ((tblvrcalls.calltime/60) - 5) and t.calltime < ((tblvrcalls.calltime/60) + 5) )    "; else strSql1 += " and ( t.calltime > tblvrcalls.calltime - 245 and t.calltime < tblvrcalls.calltime + 240)    ";
                     strSql1 += "and  convert(date,t.calldate) ='" + DateTime.Now.ToString("yyyy-MM-dd") + "' order by record_id desc ) ";
                     strSql1 += "where calldate ='" + DateTime.Now.ToString("yyyy-MM-dd") + "' and (smdr_call_id=0 or smdr_call_id is null);  ";
                     myData.RunSQL(strSql1);

@@ -211,6 +211,8 @@ namespace Tests.Parser
         {
             // The port does not fit the parse's own match; RunDbUpdates then matches on the number.
             RawCall(700, 203, "I", "07700900123", "P999", 52210, 30);
+            // The same number an hour later is another call.
+            Run("insert into rawdata (callid, extno, calldate, calltime, destcli, port, direction, trunk) values (900, 209, @p0, 55800, '07700900123', 'P999', 'I', 3)", DateTime.Now.Date);
             string young = Recording(vr, C12Name("IN", "7700900555", "201999"), 60000, 0);
             Recording(vr, C12Name("IN", "7700900123", "201234"), 60000);
 
