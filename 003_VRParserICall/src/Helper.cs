@@ -117,7 +117,7 @@ namespace VRParserICall
                 }
                 DateTime createdWhen = fi.CreationTime;
                 double iTotSec = (DateTime.Now - createdWhen).TotalSeconds;
-                if (fName.IndexOf("TOLL") == -1 && fName.IndexOf("V64") == -1 && iTotSec > DefaultFileInterval)
+                if (fName.IndexOf("TOLL") == -1 && fName.IndexOf("V64") == -1 && fi.Extension.ToUpper() == fileExtn.ToUpper() && iTotSec > DefaultFileInterval)
                 {
                     UpdateRecordID();
                     string strVRFile = VrDirectory + fName;

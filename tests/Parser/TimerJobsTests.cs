@@ -226,6 +226,17 @@ namespace Tests.Parser
         }
 
         [Fact]
+        public void Vaw_IsMovedAsVaw_NotTakenByTheC12Pass()
+        {
+            string file = Recording(vr, "a-1-201-07700900123-T1-x-14.12.2026-14.30.00-OUT30.vaw", 60000);
+
+            Parse();
+
+            Assert.False(File.Exists(file));
+            Assert.Single(Directory.GetFiles(output), f => f.EndsWith(".vaw"));
+        }
+
+        [Fact]
         public void TSF_LargeFilesAreRecorded_SmallOnesDeleted()
         {
             Recording(vr + @"Calls\/", dirDate + "-143000_" + dirDate + "-143130_IN_201234_07700900123_T1_ALW_0_a_b_c_d_TAG.TSF", 25000);
