@@ -824,7 +824,7 @@ namespace VRParserICall
                     try
                     {
                         string strFileExtn = ID + NewVRFile;
-                        string strVRFile = VrDirectory + vrfilename + @"\" + strFileExtn;
+                        string strVRFile = VROutputDir + vrfilename + @"\" + strFileExtn;
                         FileInfo lstFile = new FileInfo(strVRFile);
                         bool blArch = MoveFileToArchive(lstFile, "rejected");
                     }
@@ -1643,7 +1643,7 @@ namespace VRParserICall
                     try
                     {
                         string strFileExtn = ID + NewVRFile;
-                        string strVRFile = VrDirectory + vrfilename + @"\" + strFileExtn;
+                        string strVRFile = VROutputDir + vrfilename + @"\" + strFileExtn;
                         FileInfo lstFile = new FileInfo(strVRFile);
                         bool blArch = MoveFileToArchive(lstFile, "rejected");
                     }
@@ -1868,7 +1868,7 @@ namespace VRParserICall
 
                             DateTime Fdate = Convert.ToDateTime(reader["callDate"]).Date;
 
-                            string strFile = VrDirectory + vrfilename + @"\" + callrecordid;
+                            string strFile = VROutputDir + vrfilename + @"\" + callrecordid;
                             FileInfo lstFile = new FileInfo(strFile);
 
                             if ((DateTime.Now.Date - Fdate).TotalDays > StorgePeriod)
@@ -2112,7 +2112,7 @@ namespace VRParserICall
                             {
                                 try
                                 {
-                                    string strVRFile = VrDirectory + vrFileName + @"\" + callRecordId;
+                                    string strVRFile = VROutputDir + vrFileName + @"\" + callRecordId;
                                     FileInfo lstFile = new FileInfo(strVRFile);
                                     if (lstFile.Exists)
                                     {

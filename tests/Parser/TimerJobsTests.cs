@@ -425,14 +425,8 @@ namespace Tests.Parser
                     Run("insert into tbl_ExcludedCli (Excluded_cli) values ('07700900123')");
                 if (policy == 5)
                     Run("insert into tbl_ddi (ddi, IsWhitelisted) values ('201234', 1)");
-                // Rejected recordings are archived from VrDirectory, so the recordings arrive where
-                // they are moved to; quick mode keeps the second pass from taking the moved files.
-                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Belreren\EyeSDN-USB"))
-                    key.SetValue("Directory", output);
-                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\JALBEVIA\DAlarm"))
-                    key.SetValue("VrParserQuickMode", "true");
-                Directory.CreateDirectory(output + @"Calls\");
-                Recording(output, C12Name("IN", "7700900123", "201234", marker), 60000);
+                // Rejected recordings are archived from VROutputDir, where they were moved.
+                Recording(vr, C12Name("IN", "7700900123", "201234", marker), 60000);
 
                 Parse();
 
@@ -462,7 +456,8 @@ namespace Tests.Parser
             Run("insert into tblvrcalls (calldate, callercli, destcli, direction, agent_id, StatusId, vrfilename, callrecordid) values (@p0, '07700900124', '201999', 'I', 201, 11, 'd1', 'b.C12')", Today);
             Run("insert into tblvrcalls (calldate, callercli, direction, StatusId, vrfilename, callrecordid) values (@p0, '07700900125', 'I', 11, 'd2', 'c.C12')", DateTime.Now.AddDays(-40).ToString("yyyy-MM-dd"));
             Run("insert into tblvrcalls (calldate, callercli, direction, StatusId, vrfilename, callrecordid) values (@p0, '07700900126', 'I', 11, 'd3', 'd.C12')", DateTime.Now.AddDays(-2).ToString("yyyy-MM-dd"));
-            string old = Recording(vr, @"d2\c.C12", 10);
+            string old = Recording(output, @"d2\c.C12", 10);
+            string rejected = Recording(output, @"d1\b.C12", 10);
 
             Fire("UpdateUnallocatedCalls");
             Fire("ArchiveUnallocatedFiles");
@@ -470,7 +465,9 @@ namespace Tests.Parser
             string[] result = Rows("select callercli, StatusId from tblvrcalls order by callrecordid").Select(r => r[0] + ":" + r[1]).ToArray();
             Assert.Equal(new[] { "07700900123:1", "077009*****:5", "077009*****:3", "07700900126:11" }, result);
             Assert.False(File.Exists(old));
-            Assert.True(File.Exists(vr.TrimEnd('/') + @"\Archive\" + today + @"_d2\c.C12"));
+            Assert.True(File.Exists(output.TrimEnd('/') + @"\Archive\" + today + @"_d2\c.C12"));
+            Assert.False(File.Exists(rejected));
+            Assert.True(File.Exists(output.TrimEnd('/') + @"\Archive\" + today + @"_d1\b.C12"));
         }
     }
 }
