@@ -1439,13 +1439,13 @@ namespace VRParserICall
 
                 if (!string.IsNullOrEmpty(Callercli) &&  Callercli.Length > 0)
                 {
-                    if (Callercli.Substring(0, 3) == "+44")
+                    if (Callercli.StartsWith("+44"))
                         Callercli = "0" + Callercli.Substring(3, Callercli.Length - 3);
                     else
                         if (Callercli.Substring(0, 1) == "+")
                         Callercli = "00" + Callercli.Substring(1, Callercli.Length - 1);
                     else
-                        if (Callercli.Substring(0, 4) == "0044")
+                        if (Callercli.StartsWith("0044"))
                         Callercli = "0" + Callercli.Substring(4, Callercli.Length - 4);
                     else
                         if (Callercli.Substring(0, 4) == "044")
@@ -1459,7 +1459,7 @@ namespace VRParserICall
             // VR COMMENT:  July 2010
             if (AccessCode != null && AccessCode.Length > 0)
             {
-                if (Callercli.Substring(0, AccessCode.Length) == AccessCode)
+                if (Callercli.StartsWith(AccessCode))
                 {
                     Callercli = Callercli.Substring(AccessCode.Length, Callercli.Length - AccessCode.Length);
                     //set the DDI if it is an outgoing external call

@@ -270,6 +270,16 @@ namespace Tests.Parser
         }
 
         [Fact]
+        public void TSF_Incoming_ShortCallerIsRecorded()
+        {
+            Recording(vr + @"Calls\/", dirDate + "-143000_" + dirDate + "-143130_IN_201234_123_T1_ALW_0_a_b_c_d_TAG.TSF", 25000);
+
+            Parse();
+
+            Assert.Equal("0123", Rows("select * from tblvrcalls").Single()["callercli"]);
+        }
+
+        [Fact]
         public void V64_StatusFiles_WriteTrunkAndDdiStatus()
         {
             Recording(vr, today + "_A_B_01_T1_143000_X_IN_7700900123_201234.V64~", 80000);
