@@ -188,6 +188,8 @@ namespace VRParserICall
 
         private static void Timer1Timer(Object Sender, ElapsedEventArgs e)
         {
+            // a pass still running keeps the next tick from parsing the same files beside it
+            if (!System.Threading.Monitor.TryEnter(Timer1)) return;
             try
             {
                 strDirDate = DateTime.Now.ToString("ddMMyyyy");
@@ -226,6 +228,10 @@ namespace VRParserICall
                 myAppLogs.WriteLog("Error1 : " + err);
                 Timer2.Interval = 30000; // Not use smdr transfer for 30 secs
                 Timer2.Enabled = true;
+            }
+            finally
+            {
+                System.Threading.Monitor.Exit(Timer1);
             }
         }
 

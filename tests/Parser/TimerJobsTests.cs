@@ -237,6 +237,26 @@ namespace Tests.Parser
         }
 
         [Fact]
+        public void Timer1_ATickDuringAPass_LeavesTheFilesToIt()
+        {
+            Recording(vr, C12Name("IN", "7700900123", "201234"), 60000);
+            Recording(vr, C12Name("IN", "7700900124", "201235"), 60000);
+            Fire("Timer2Timer");
+            // The pass sleeps a second on its first file, which finds no call; the next tick comes then.
+            typeof(Helper).GetField("blSleep", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, true);
+            var pass = new System.Threading.Thread(() => Fire("Timer1Timer"));
+            pass.Start();
+            for (int i = 0; i < 500 && Directory.GetFiles(vr).Length == 2; i++)
+                System.Threading.Thread.Sleep(10);
+            Fire("Timer1Timer");
+            pass.Join();
+
+            DataRow[] rows = Rows("select * from tblvrcalls");
+            Assert.Equal(2, rows.Select(r => r["callrecordid"]).Distinct().Count());
+            Assert.All(rows, r => Assert.True(File.Exists(MovedFile(r))));
+        }
+
+        [Fact]
         public void TSF_LargeFilesAreRecorded_SmallOnesDeleted()
         {
             Recording(vr + @"Calls\/", dirDate + "-143000_" + dirDate + "-143130_IN_201234_07700900123_T1_ALW_0_a_b_c_d_TAG.TSF", 25000);
