@@ -1454,7 +1454,7 @@ namespace VRParserICall
                         if (Callercli.StartsWith("0044"))
                         Callercli = "0" + Callercli.Substring(4, Callercli.Length - 4);
                     else
-                        if (Callercli.Substring(0, 4) == "044")
+                        if (Callercli.StartsWith("044"))
                         Callercli = "0" + Callercli.Substring(3, Callercli.Length - 3);
                     else
                         if (Callercli.Substring(0, 1) != "0" && Callercli.Substring(0, 1) != "A" && Callercli.Substring(0, 1) != "a")
