@@ -619,7 +619,7 @@ namespace VRParserICall
                 {
                     Destinationcli = Destinationcli.Substring(iForcedStripLen - 1, Destinationcli.Length - iForcedStripLen + 1);
                 }
-                if (Destinationcli.IndexOf("~") > 0) Destinationcli.Remove(Destinationcli.IndexOf("~"), 1);
+                if (Destinationcli.IndexOf("~") > 0) Destinationcli = Destinationcli.Remove(Destinationcli.IndexOf("~"), 1);
                 if (Destinationcli.Length > 12)
                 {
                     int iInd1 = Destinationcli.IndexOf("0");
@@ -663,10 +663,10 @@ namespace VRParserICall
             if (blAddDur) Calltime = (Convert.ToInt32(Calltime) + duration1).ToString();
 
             CallID = null;
-            if (Destinationcli.IndexOf("~") > 0) Destinationcli.Remove(Destinationcli.IndexOf("~"), 1);
-            if (Callercli.IndexOf("~") > 0) Callercli.Remove(Callercli.IndexOf("~"), 1);
-            if (Destinationcli.IndexOf("_") > 0) Destinationcli.Remove(Destinationcli.IndexOf("_"), 1);
-            if (Callercli.IndexOf("_") > 0) Callercli.Remove(Callercli.IndexOf("_"), 1);
+            if (Destinationcli.IndexOf("~") > 0) Destinationcli = Destinationcli.Remove(Destinationcli.IndexOf("~"), 1);
+            if (Callercli.IndexOf("~") > 0) Callercli = Callercli.Remove(Callercli.IndexOf("~"), 1);
+            if (Destinationcli.IndexOf("_") > 0) Destinationcli = Destinationcli.Remove(Destinationcli.IndexOf("_"), 1);
+            if (Callercli.IndexOf("_") > 0) Callercli = Callercli.Remove(Callercli.IndexOf("_"), 1);
 
             strSql = ""; strSQL = "";
             string strCall = "";
@@ -1428,7 +1428,7 @@ namespace VRParserICall
                 {
                     Callercli = Callercli.Substring(iForcedStripLen - 1, Callercli.Length - iForcedStripLen + 1);
                 }
-                if (Callercli.IndexOf("~") > 0) Callercli.Remove(Callercli.IndexOf("~"), 1);
+                if (Callercli.IndexOf("~") > 0) Callercli = Callercli.Remove(Callercli.IndexOf("~"), 1);
                 if (Callercli.Length > 12)
                 {
                     int iInd1 = Callercli.IndexOf("0");
@@ -1475,10 +1475,10 @@ namespace VRParserICall
             }
 
             string agent_id = null;
-            if (Callercli.IndexOf("~") > 0) Callercli.Remove(Callercli.IndexOf("~"), 1);
-            if (DDI.IndexOf("~") > 0) DDI.Remove(DDI.IndexOf("~"), 1);
-            if (Callercli.IndexOf("_") > 0) Callercli.Remove(Callercli.IndexOf("_"), 1);
-            if (DDI.IndexOf("_") > 0) DDI.Remove(DDI.IndexOf("_"), 1);
+            if (Callercli.IndexOf("~") > 0) Callercli = Callercli.Remove(Callercli.IndexOf("~"), 1);
+            if (DDI.IndexOf("~") > 0) DDI = DDI.Remove(DDI.IndexOf("~"), 1);
+            if (Callercli.IndexOf("_") > 0) Callercli = Callercli.Remove(Callercli.IndexOf("_"), 1);
+            if (DDI.IndexOf("_") > 0) DDI = DDI.Remove(DDI.IndexOf("_"), 1);
 
             string strSql = "", strSQL = "", strCall = "";
 
