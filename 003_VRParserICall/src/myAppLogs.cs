@@ -178,8 +178,8 @@ namespace VRParserICall
         {
             try
             {
-                // History files go in a History subfolder that is never created here; if it is
-                // missing the write throws and the entry is silently dropped.
+                // History files go in a History subfolder, created here when it is missing.
+                Directory.CreateDirectory(m_baseDir + @"History\");
                 string filename = m_baseDir + @"History\" + GetFilenameYYYMMDD("_" + Type + "_" + group, ".log");
                 using (StreamWriter sw = new StreamWriter(filename, true))
                 {
