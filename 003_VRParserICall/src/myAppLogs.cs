@@ -6,6 +6,7 @@ using System.Net.Sockets;
 using System.Xml.Linq;
 using System.Threading;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace VRParserICall
 {
@@ -108,13 +109,13 @@ namespace VRParserICall
         ///写文本日志信息
         ///</summary>
         ///<param name="message">程序运行时输出的信息</param>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void WriteLog(string message)
         {
             try
             {
-                // Opens the file for append and closes it on every call. Concurrent writers, such
-                // as the heartbeat thread, can collide, and the losing write is dropped by the
-                // empty catch.
+                // Opens the file for append and closes it on every call; concurrent writers, such
+                // as the heartbeat thread, wait for each other.
                 string filename = m_baseDir + GetFilenameYYYMMDD("_LOG", ".log");
                 StreamWriter sw = new StreamWriter(filename, true);
 
@@ -132,6 +133,7 @@ namespace VRParserICall
         ///写文本日志异常信息
         ///</summary>
         ///<param name="ex">程序运行时输出的异常信息</param>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void WriteLog(Exception ex)
         {
             try
