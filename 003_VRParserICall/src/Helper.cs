@@ -507,7 +507,7 @@ namespace VRParserICall
         {
             try
             {
-                string strSql = "UPDATE tblvrcalls SET smdr_call_id =(select top 1 call_id from tmsdata t where t.destcli like '#39%#39' + substring(tblvrcalls.callercli,len(tblvrcalls.callercli)-6,7)+'#39%#39' and t.direction=tblvrcalls.direction   and ( t.calltime > tblvrcalls.calltime - 245 and t.calltime < tblvrcalls.calltime + 240) and  convert(date,t.calldate) = convert(date,tblvrcalls.calldate) order by record_id desc )  where calldate > convert(date,getdate()-4) and  calldate < convert(date,getdate())  and (smdr_call_id=0 or smdr_call_id is null);";
+                string strSql = "UPDATE tblvrcalls SET smdr_call_id =(select top 1 call_id from tmsdata t where t.destcli like '%' + substring(tblvrcalls.callercli,len(tblvrcalls.callercli)-6,7)+'%' and t.direction=tblvrcalls.direction   and ( t.calltime > tblvrcalls.calltime - 245 and t.calltime < tblvrcalls.calltime + 240) and  convert(date,t.calldate) = convert(date,tblvrcalls.calldate) order by record_id desc )  where calldate > convert(date,getdate()-4) and  calldate < convert(date,getdate())  and (smdr_call_id=0 or smdr_call_id is null);";
                 myData.RunSQL(strSql);
 
                 string strSql1 = "UPDATE tblvrcalls SET agent_id =(select top 1 extno from tmsdata t where call_id =smdr_call_id and  convert(date,t.calldate) =convert(date,tblvrcalls.calldate) order by record_id desc ) where calldate > convert(date,getdate()-4) and  calldate < convert(date,getdate()) and agent_id is null;";

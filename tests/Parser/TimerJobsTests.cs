@@ -317,15 +317,17 @@ namespace Tests.Parser
         }
 
         [Fact]
-        public void Timer3_SetsAgentsOfEarlierDaysCalls()
+        public void Timer3_LinksEarlierDaysCallsAndSetsTheirAgents()
         {
             DateTime yesterday = DateTime.Now.Date.AddDays(-1);
-            Run("insert into tblvrcalls (calldate, calltime, callercli, direction, smdr_call_id) values (@p0, 100, '07700900123', 'I', 77)", yesterday.ToString("yyyy-MM-dd"));
-            Run("insert into tmsdata (calldate, extno, call_id, destcli, direction) values (@p0, 204, 77, '', 'I')", yesterday);
+            Run("insert into tblvrcalls (calldate, calltime, callercli, direction) values (@p0, 100, '07700900123', 'I')", yesterday.ToString("yyyy-MM-dd"));
+            Run("insert into tmsdata (calldate, calltime, extno, call_id, destcli, direction) values (@p0, 110, 204, 77, '07700900123', 'I')", yesterday);
 
             Fire("Timer3Timer");
 
-            Assert.Equal(204, Convert.ToInt32(Rows("select agent_id from tblvrcalls").Single()["agent_id"]));
+            DataRow call = Rows("select smdr_call_id, agent_id from tblvrcalls").Single();
+            Assert.Equal(77, Convert.ToInt32(call["smdr_call_id"]));
+            Assert.Equal(204, Convert.ToInt32(call["agent_id"]));
         }
 
         [Fact]
